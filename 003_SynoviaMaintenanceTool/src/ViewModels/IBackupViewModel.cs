@@ -1,0 +1,26 @@
+using System;
+using System.Windows.Input;
+using Synovia.Core.FirmwareUpdate;
+using Synovia.Core.Storage;
+using Synovia.Core.Utility.Version;
+
+namespace Synovia.MaintenanceTool.ViewModels
+{
+    /// <summary>
+    /// One backup entry; IsInstallable is writable so the list can decide whether restore is
+    /// allowed.
+    /// </summary>
+    public interface IBackupViewModel
+    {
+        string Name { get; }
+        DateTime Date { get; }
+        string BackupMajorVersion { get; }
+        int PowerSourceSize { get; }
+
+        bool IsInstallable { get; set; }
+
+        ICommand RestoreCommand { get; }
+        ICommand InfoCommand { get; }
+        BackupData BackupData { get; }
+    }
+}
