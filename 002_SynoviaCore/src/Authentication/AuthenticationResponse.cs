@@ -1,6 +1,6 @@
 using System.Text;
 using System;
-using Xamarin.Forms.Labs.Cryptography;
+using System.Security.Cryptography;
 
 namespace Synovia.Core.Authentication
 {

@@ -1,10 +1,8 @@
 using System.Threading.Tasks;
 using Common.Logging;
 using PCLStorage;
-using SharpCompress.Reader;
-using SharpCompress.Common;
+using SharpCompress.Readers;
 using System.IO;
-using SharpCompress.Archive.Zip;
 
 namespace Synovia.Core.Compression
 {
@@ -23,7 +21,7 @@ namespace Synovia.Core.Compression
             {
                 using (var zipStream = new MemoryStream(data))
                 {
-                    var reader = ReaderFactory.Open(zipStream, Options.KeepStreamsOpen);
+                    var reader = ReaderFactory.Open(zipStream, new ReaderOptions { LeaveStreamOpen = true });
                     if (reader != null)
                     {
                         // Set as soon as the archive opens, so a later exception still returns

@@ -112,6 +112,52 @@ namespace Synovia.Core.DeviceInfo
         GraphicEmbeddedPanel = 35,
 
         /// <summary>
+        /// Device types of the ICT's supported list and the update order, on byte values the bus
+        /// codes above leave free.
+        /// </summary>
+        MasterUi = 40,
+        AutomationPlatform = 41,
+        MultiProcessPlatform = 42,
+        RobotAdapterIpi = 43,
+        WirefeederArrayPlatform = 44,
+        SmartWirefeederArray = 45,
+        WirefeederArrayIpi = 46,
+        WirefeederArrayUi = 47,
+        MultiCharger = 48,
+        PowerSourceMasterMode = 49,
+        SmartPowerSource = 50,
+        AutomationPlatformIpi = 51,
+        AutomationPlatformPs = 52,
+        JouleMeter = 53,
+        WcpIpi = 54,
+        JouleMeterArray = 55,
+        MpuPs = 56,
+        SmartPowerSource3 = 57,
+        Hemi = 60,
+        HemiTouch = 61,
+        XR_PS_CI = 62,
+        Legacy_19pin = 63,
+        XTRA = 64,
+        SFX = 65,
+        XTRACom = 66,
+        MIGCool12 = 67,
+        MIGFeed20 = 68,
+        MIGMapping = 69,
+        MIGCool20 = 70,
+        HemiWireFeeder = 71,
+        FS_CI = 72,
+        X_PS_CI = 73,
+        CoolSFX = 74,
+        CoolArcSFX = 75,
+        Legacy_3pin = 76,
+        HemiWire2F = 77,
+
+        /// <summary>
+        /// The radio receiver that answers on the USB accessory link.
+        /// </summary>
+        Receiver = 80,
+
+        /// <summary>
         /// Unknown device
         /// </summary>
         Unknown = 255

@@ -14,26 +14,26 @@ namespace Synovia.Core.DeviceInfo
         private static readonly IDictionary<string, HemiDeviceType> DeviceTypeMapper =
             new Dictionary<string, HemiDeviceType>
             {
-                { "CPAD", HemiDeviceType.Cpad },
+                { "CPAD", HemiDeviceType.SetupPanel },
                 { "PS", HemiDeviceType.PowerSource },
-                { "WF", HemiDeviceType.WirefeederInverter },
-                { "BRC", HemiDeviceType.BluetoothRemote },
-                { "WLRC", HemiDeviceType.WirelessRemote },
-                { "SF", HemiDeviceType.WireFeederInteAc },
-                { "WC", HemiDeviceType.Waterchiller },
-                { "SC", HemiDeviceType.SensorCaliper },
-                { "CON", HemiDeviceType.ContactTip },
-                { "DB", HemiDeviceType.DefectiveBatchService },
+                { "WF", HemiDeviceType.WireFeeder },
+                { "BRC", HemiDeviceType.BusRemoteControl },
+                { "WLRC", HemiDeviceType.WirelessRemoteControl },
+                { "SF", HemiDeviceType.SubFeeder },
+                { "WC", HemiDeviceType.WaterCooler },
+                { "SC", HemiDeviceType.SubCooler },
+                { "CON", HemiDeviceType.ConnectivityDevice },
+                { "DB", HemiDeviceType.Database },
                 { "RI", HemiDeviceType.RobotInterface },
-                { "WP", HemiDeviceType.Process3Step },
-                { "DCD", HemiDeviceType.DcDoctor },
-                { "DLI", HemiDeviceType.DeviceIf },
-                { "CFG", HemiDeviceType.Configuration },
+                { "WP", HemiDeviceType.WeldingPanel },
+                { "DCD", HemiDeviceType.DataCollectionDevice },
+                { "DLI", HemiDeviceType.Dli },
+                { "CFG", HemiDeviceType.ConfigurationDevice },
                 { "FS", HemiDeviceType.FileSystem },
-                { "CD", HemiDeviceType.CloudDevice },
-                { "GRC", HemiDeviceType.GasRegulator },
-                { "GEP", HemiDeviceType.GasEnergySaver },
-                { "MBP", HemiDeviceType.MultiprocessBurnback }
+                { "CD", HemiDeviceType.CompactDevice },
+                { "GRC", HemiDeviceType.GunRemoteControl },
+                { "GEP", HemiDeviceType.GraphicEmbeddedPanel },
+                { "MBP", HemiDeviceType.MembranePanel }
             };
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Synovia.Core.DeviceInfo
         /// </summary>
         private async void OnConnectionStateChanged(object sender, ConnectionStateChangedEventArgs args)
         {
-            if (args.ConnectionState == ConnectionState.Connected || args.ConnectionState == ConnectionState.Disconnected)
+            if (args.ConnectionState == ConnectionState.Connected || args.ConnectionState == ConnectionState.NotConnected)
             {
                 Version version = null;
                 if (args.ConnectionState == ConnectionState.Connected)

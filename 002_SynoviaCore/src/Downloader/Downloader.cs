@@ -30,7 +30,7 @@ namespace Synovia.Core.Downloader
         public async Task<bool> DownloadFeatureAsync(IDownloadItem downloadItem, string cookieHeader, CancellationToken cancellationToken)
         {
             bool success = false;
-            // The state ends as Installing only when both the licence extraction and the package
+            // The state ends as Finished only when both the licence extraction and the package
             // write succeed. Otherwise it ends as Failed.
             downloadItem.DownloadState = DownloadState.Downloading;
             Log.Debug($"Downloading feature {downloadItem.Name}");
@@ -49,7 +49,7 @@ namespace Synovia.Core.Downloader
             {
                 Log.Warn($"Failed to download item: {exception.Message}");
             }
-            downloadItem.DownloadState = success ? DownloadState.Installing : DownloadState.Failed;
+            downloadItem.DownloadState = success ? DownloadState.Finished : DownloadState.Failed;
             return success;
         }
 

@@ -1,5 +1,4 @@
 using System;
-using Synovia.Core.ErrorLog;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -9,7 +8,7 @@ using Synovia.Core.ErrorLog;
 using Synovia.Core.Connectivity;
 using Synovia.Core.Tasks;
 using Synovia.Core.Http;
-using Synovia.Core.Device;
+using Synovia.Core.USB;
 using Synovia.Core.Storage;
 
 namespace Synovia.Core.ErrorLog
@@ -110,9 +109,9 @@ namespace Synovia.Core.ErrorLog
 
         private async Task PollingTask(CancellationToken cancellationToken)
         {
-            // Checked once at start: with no USB device attached the loop never runs and polling
-            // must be started again.
-            if (connectivity.UsbState == UsbDeviceState.Unattached)
+            // Checked once at start: while the USB accessory link (which carries no HTTP) is up the
+            // loop never runs and polling must be started again.
+            if (connectivity.UsbState == UsbState.Connected)
             {
                 return;
             }
@@ -132,7 +131,7 @@ namespace Synovia.Core.ErrorLog
 
         private async Task PollActiveErrors()
         {
-            if (connectivity.UsbState == UsbDeviceState.Unattached)
+            if (connectivity.UsbState == UsbState.Connected)
             {
                 return;
             }

@@ -37,10 +37,10 @@ namespace Synovia.Core.ErrorLog
         public async Task<IList<IError>> GetErrorLogAsync(IEnumerable<string> deviceIds)
         {
             IList<IError> errors = new List<IError>();
-            // Logs are read only over a connected WLAN link. Otherwise the result is an empty
+            // Logs are read only over a connected WiFi Direct link. Otherwise the result is an empty
             // list, not an error.
             if (this.connectivity.ConnectionState != ConnectionState.Connected ||
-                this.connectivity.ConnectionType != ConnectionType.Wlan)
+                this.connectivity.ConnectionType != ConnectionType.WifiDirect)
             {
                 return errors;
             }

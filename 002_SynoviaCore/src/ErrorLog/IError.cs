@@ -1,5 +1,4 @@
 using System;
-using Synovia.Core.ErrorLog.Synovia.Core.ErrorLog;
 
 namespace Synovia.Core.ErrorLog
 {

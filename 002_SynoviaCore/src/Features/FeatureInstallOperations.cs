@@ -82,12 +82,12 @@ namespace Synovia.Core.Features
 
         public async Task<IEnumerable<IInstalledFeature>> GetInstalledFeaturesAsync()
         {
-            // Without a connected USB virtual COM link this returns an empty list instead of
+            // Without a connected WiFi Direct link this returns an empty list instead of
             // failing.
             IEnumerable<IInstalledFeature> licenseNames = new IInstalledFeature[0];
 
             if (connectivity.ConnectionState == ConnectionState.Connected &&
-                connectivity.ConnectionType == ConnectionType.UsbVirtualCom)
+                connectivity.ConnectionType == ConnectionType.WifiDirect)
             {
                 try
                 {

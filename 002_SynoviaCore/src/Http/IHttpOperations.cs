@@ -32,7 +32,7 @@ namespace Synovia.Core.Http
         /// <param name="cookieHeader">Authentication cookies.</param>
         /// <param name="mustSuccess">Download must be successful, throw HttpException if not</param>
         /// <returns>Awaitable task contaning the downloaded string.</returns>
-        Task<string> DownloadStringAsync(string url, CancellationToken cancellationToken, string cookieHeader = null,
+        Task<string> DownloadStringAsync(string url, CancellationToken cancellationToken = default, string cookieHeader = null,
             bool mustSuccess = false);
 
         /// <summary>
@@ -71,6 +71,6 @@ namespace Synovia.Core.Http
         /// Sends the feature file and its license file together under a single uploadId.
         /// </summary>
         Task<string> UploadFeatureAsync(string url, string uploadId, string featureFileName, Stream featureData, 
-            string licenseFileName, Stream licenseData, CancellationToken cancellationToken);
+            string licenseFileName, Stream licenseData, CancellationToken cancellationToken = default);
     }
 }

@@ -34,7 +34,7 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
         /// Field order in Combine must match the byte ranges the getters read back.
         /// </summary>
         public WriteDevicefileRequest(ushort receiver, ushort sender, uint fileId, uint devicefileLength, uint offset) :
-            base(receiver, sender, (ushort)CeciliaMessageType.WRITE_DEVICEFILE_REQ, Combine(UIntToBytes(fileId), UIntToBytes(devicefileLength), UIntToBytes(offset)))
+            base(receiver, sender, (ushort)Commands.WriteDevicefileRequest, Combine(UIntToBytes(fileId), UIntToBytes(devicefileLength), UIntToBytes(offset)))
         { }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
         /// indexing Data.
         /// </summary>
         public WriteDevicefileRequest(ushort receiver, ushort sender, byte[] dataBytes) :
-            base(receiver, sender, (ushort)CeciliaMessageType.WRITE_DEVICEFILE_REQ, dataBytes)
+            base(receiver, sender, (ushort)Commands.WriteDevicefileRequest, dataBytes)
         { }
 
         private uint GetFileId()

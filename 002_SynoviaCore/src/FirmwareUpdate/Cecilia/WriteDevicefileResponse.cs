@@ -15,11 +15,11 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
         }
 
         public WriteDevicefileResponse(ushort receiver, ushort sender, ushort result) :
-            base(receiver, sender, (ushort)CeciliaMessageType.WRITE_DEVICEFILE_RES, UIntToBytes(result))
+            base(receiver, sender, (ushort)Commands.WriteDevicefileResponse, UIntToBytes(result))
         { }
 
         public WriteDevicefileResponse(ushort receiver, ushort sender, byte[] dataBytes) :
-            base(receiver, sender, (ushort)CeciliaMessageType.WRITE_DEVICEFILE_RES, dataBytes)
+            base(receiver, sender, (ushort)Commands.WriteDevicefileResponse, dataBytes)
         { }
 
         /// <summary>

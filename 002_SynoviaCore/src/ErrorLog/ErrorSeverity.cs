@@ -1,4 +1,4 @@
-namespace Synovia.Core.ErrorLog.Synovia.Core.ErrorLog
+namespace Synovia.Core.ErrorLog
 {
     /// <summary>
     /// Ordered by increasing severity, with NoError at 0, so the numeric values can be compared.
