@@ -154,7 +154,7 @@ namespace Synovia.Core.BackgroundDownloader
                 if ((DownloadStatus)status == DownloadStatus.Successful)
                 {
                     Log.Debug(string.Format("Download with id {0} finished", downloadId));
-                    downloadItem.DownloadState = DownloadState.Downloaded;
+                    downloadItem.DownloadState = DownloadState.Finished;
                     downloading = false;
                 }
                 else if ((DownloadStatus) status == DownloadStatus.Failed)

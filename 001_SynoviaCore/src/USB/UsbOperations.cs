@@ -555,7 +555,7 @@ namespace Synovia.Core.USB
                 usbMessaging.RequestSystemInfo();
 
                 // Wait for response
-                var result = await usbMessaging.ReadSystemInfoResponse();
+                await usbMessaging.ReadSystemInfoResponse();
 
                 // Takes the first whitelisted id in on-board order; if none match, the previous
                 // ReceiverId is kept.

@@ -1,0 +1,33 @@
+// Stand-in for Android.App of Mono.Android: only the members the project calls, with the hooks a host needs.
+using System.Collections.Generic;
+using Android.Content;
+
+namespace Android.App
+{
+    public class Application
+    {
+        /// <summary>
+        /// The application's context; set by whoever plays Android (the phone host or a test).
+        /// </summary>
+        public static Context Context { get; set; }
+
+        /// <summary>
+        /// Hook: the folder under which the app's storage lies.
+        /// </summary>
+        public static string DataDirectory { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "android-data");
+
+        /// <summary>
+        /// Hook: the intents the app started as activities (e-mail and the like), oldest first.
+        /// </summary>
+        public static List<Intent> StartedActivities { get; } = new List<Intent>();
+
+        /// <summary>
+        /// Hook: the toasts the app showed, oldest first.
+        /// </summary>
+        public static List<string> Toasts { get; } = new List<string>();
+    }
+
+    public class Activity : Context
+    {
+    }
+}

@@ -1,0 +1,201 @@
+// Stand-in for Android.Content and Android.OS of Mono.Android: only the members the project calls.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.Hardware.Usb;
+
+namespace Android.Content
+{
+    public class Context : Java.Lang.Object
+    {
+        public const string UsbService = "usb";
+        public const string DownloadService = "download";
+
+        private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> Receivers =
+            new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
+
+        public Java.Lang.Object GetSystemService(string name)
+        {
+            switch (name)
+            {
+                case UsbService:
+                    return UsbManager.Instance;
+                case DownloadService:
+                    return DownloadManager.Instance;
+                default:
+                    return null;
+            }
+        }
+
+        public Java.IO.File FilesDir => Folder("files");
+
+        public Java.IO.File GetExternalFilesDir(string type)
+        {
+            return Folder(Path.Combine("external", type ?? string.Empty));
+        }
+
+        public void StartActivity(Intent intent)
+        {
+            lock (Application.StartedActivities)
+            {
+                Application.StartedActivities.Add(intent);
+            }
+        }
+
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (Receivers)
+            {
+                Receivers.Add(new KeyValuePair<BroadcastReceiver, IntentFilter>(receiver, filter));
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Hands the intent to every receiver registered for its action.
+        /// </summary>
+        public void SendBroadcast(Intent intent)
+        {
+            List<BroadcastReceiver> receivers;
+            lock (Receivers)
+            {
+                receivers = Receivers.Where(r => r.Value.Actions.Contains(intent.Action)).Select(r => r.Key).ToList();
+            }
+            foreach (var receiver in receivers)
+            {
+                receiver.OnReceive(this, intent);
+            }
+        }
+
+        private static Java.IO.File Folder(string name)
+        {
+            string path = Path.Combine(Application.DataDirectory, name);
+            Directory.CreateDirectory(path);
+            return new Java.IO.File(path);
+        }
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        internal List<string> Actions { get; } = new List<string>();
+
+        public IntentFilter()
+        {
+        }
+
+        public IntentFilter(string action)
+        {
+            AddAction(action);
+        }
+
+        public void AddAction(string action)
+        {
+            Actions.Add(action);
+        }
+    }
+
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+
+        public Intent()
+        {
+        }
+
+        public Intent(string action)
+        {
+            Action = action;
+        }
+
+        public string Action { get; set; }
+
+        public string Type { get; private set; }
+
+        public Android.OS.Bundle Extras { get; } = new Android.OS.Bundle();
+
+        public Intent PutExtra(string name, string[] value)
+        {
+            Extras.Put(name, value);
+            return this;
+        }
+
+        public Intent PutExtra(string name, long value)
+        {
+            Extras.Put(name, value);
+            return this;
+        }
+
+        public Intent PutExtra(string name, Java.Lang.Object value)
+        {
+            Extras.Put(name, value);
+            return this;
+        }
+
+        public Intent SetType(string type)
+        {
+            Type = type;
+            return this;
+        }
+    }
+}
+
+namespace Android.OS
+{
+    public class Bundle : Java.Lang.Object
+    {
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+        internal void Put(string key, object value)
+        {
+            values[key] = value;
+        }
+
+        public Java.Lang.Object Get(string key)
+        {
+            return values.TryGetValue(key, out object value) ? value as Java.Lang.Object : null;
+        }
+
+        public string[] GetStringArray(string key)
+        {
+            return values.TryGetValue(key, out object value) ? value as string[] : null;
+        }
+
+        public long GetLong(string key)
+        {
+            return values.TryGetValue(key, out object value) && value is long number ? number : 0;
+        }
+    }
+
+    public static class Environment
+    {
+        public const string MediaMounted = "mounted";
+        public const string MediaMountedReadOnly = "mounted_ro";
+
+        /// <summary>
+        /// The emulated external storage is always mounted.
+        /// </summary>
+        public static string ExternalStorageState => MediaMounted;
+    }
+
+    public class ParcelFileDescriptor : Java.Lang.Object
+    {
+        internal ParcelFileDescriptor(Java.IO.FileDescriptor fileDescriptor)
+        {
+            FileDescriptor = fileDescriptor;
+        }
+
+        public Java.IO.FileDescriptor FileDescriptor { get; }
+
+        public void Close()
+        {
+            FileDescriptor.Closed = true;
+        }
+    }
+}
