@@ -35,7 +35,7 @@ namespace Synovia.Core.Tests
                 byte[] body = Encoding.ASCII.GetBytes("package bytes");
                 context.Response.OutputStream.Write(body, 0, body.Length);
             });
-            Application.DataDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var contextProvider = new TestContextProvider();
             var item = new TestDownloadItem
             {
                 Name = "update",
@@ -43,7 +43,7 @@ namespace Synovia.Core.Tests
                 PackageDownloadPath = Path.Combine(Application.DataDirectory, "Packages", "update"),
                 ReleaseNotes = "Notes"
             };
-            var downloader = new BackgroundDownloader.BackgroundDownloader(new Tasks.TaskFactory(), new TestContextProvider(), new FileWriter());
+            var downloader = new BackgroundDownloader.BackgroundDownloader(new Tasks.TaskFactory(), contextProvider, new FileWriter());
 
             Assert.True(downloader.StartPackageDownload(item, "session=abc", out long id));
             for (int i = 0; i < 100 && item.DownloadState != DownloadState.Finished; i++)
@@ -56,12 +56,6 @@ namespace Synovia.Core.Tests
             Assert.Equal("package bytes", File.ReadAllText(Path.Combine(item.PackageDownloadPath, "firmware.kbf")));
             Assert.Equal("Notes", File.ReadAllText(Path.Combine(item.PackageDownloadPath, "update-release_notes.txt")));
             Assert.True(downloader.DownloadSuccessful(id));
-        }
-
-        private class TestContextProvider : IContextProvider
-        {
-            public Context Context { get; } = new Context();
-            public Activity Activity => null;
         }
     }
 }

@@ -1,0 +1,12 @@
+using Autofac;
+
+namespace Synovia.Core.Http
+{
+    public class HttpModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<HttpOperations>().As<IHttpOperations>().SingleInstance();
+        }
+    }
+}

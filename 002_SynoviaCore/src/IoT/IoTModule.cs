@@ -1,0 +1,12 @@
+using Autofac;
+
+namespace Synovia.Core.IoT
+{
+    public class IoTModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<Identity>().As<IIdentity>().SingleInstance();
+        }
+    }
+}
