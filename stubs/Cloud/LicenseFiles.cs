@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Synovia.Core.DeviceInfo;
@@ -62,6 +63,25 @@ namespace Cloud
         {
             var stream = new MemoryStream();
             new KbfWriter().WriteKbf(stream, new KbfCreationMetadata { Creator = "Cloud stand-in", CreationTime = DateTime.UtcNow }, records);
+            return stream.ToArray();
+        }
+
+        /// <summary>
+        /// A zip archive of the named files, as the data store serves licences.
+        /// </summary>
+        public static byte[] Zip(params (string name, byte[] data)[] files)
+        {
+            var stream = new MemoryStream();
+            using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                foreach (var file in files)
+                {
+                    using (var entry = archive.CreateEntry(file.name).Open())
+                    {
+                        entry.Write(file.data, 0, file.data.Length);
+                    }
+                }
+            }
             return stream.ToArray();
         }
 

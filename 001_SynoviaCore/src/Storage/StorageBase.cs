@@ -280,10 +280,10 @@ namespace Synovia.Core.Storage
 
                     if (Directory.Exists(packageDir))
                     {
-                        var packageFile = Directory.GetFiles(packageDir).FirstOrDefault(x => x.EndsWith(".zip"));
+                        var packageFile = Directory.GetFiles(packageDir).FirstOrDefault(x => x.EndsWith(".zip") || x.EndsWith(".kbf"));
                         var licenseInfoTxt = Directory.GetFiles(packageDir).FirstOrDefault(x => x.EndsWith(".txt"));
 
-                        // An empty license folder, or a package folder without a .zip file, yields
+                        // An empty license folder, or a package folder without a .zip or .kbf file, yields
                         // no package. A package folder without a license folder is never listed,
                         // and the .txt file is optional.
                         if (licenseFile != null && packageFile != null)

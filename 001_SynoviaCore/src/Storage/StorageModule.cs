@@ -21,6 +21,8 @@ namespace Synovia.Core.Storage
             builder.RegisterType<CloudReportStorage>().As<ICloudReportStorage>().SingleInstance();
             builder.RegisterType<OrderStorage>().As<IOrderStorage>().SingleInstance();
             builder.RegisterType<BackupStorage>().As<IBackupStorage>().SingleInstance();
+            builder.RegisterType<FeatureStorage>().As<IFeatureStorage>().SingleInstance();
+            builder.RegisterType<FirmwareStorage>().As<IFirmwareStorage>().SingleInstance();
             builder.Register(c => new JsonFileBlobCache(Path.Combine(c.Resolve<IInternalStorage>().FilesDir, "blobcache.json")))
                 .As<IBlobCache>().SingleInstance();
             builder.Register(c => new FileSystem(c.Resolve<IInternalStorage>().FilesDir)).As<IFileSystem>().SingleInstance();

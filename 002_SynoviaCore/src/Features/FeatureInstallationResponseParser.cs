@@ -261,6 +261,15 @@ namespace Synovia.Core.Features
             }
         }
 
+        /// <summary>
+        /// The licence server's name of a function id; an unmapped id gets the "Unknown function"
+        /// name that GetFunctionId reads back.
+        /// </summary>
+        internal static string GetFunctionName(byte functionId)
+        {
+            return FunctionIdMap.FirstOrDefault(x => x.Value == functionId).Key ?? "Unknown function " + functionId;
+        }
+
         private static byte GetFunctionId(string functionName)
         {
             return FunctionIdMap.ContainsKey(functionName) ? FunctionIdMap[functionName] : ParseUnknownFunction(functionName);
