@@ -11,6 +11,9 @@ namespace Android.Content
     {
         public const string UsbService = "usb";
         public const string DownloadService = "download";
+        public const string WifiService = "wifi";
+        public const string WifiP2pService = "wifip2p";
+        public const string LocationService = "location";
 
         private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> Receivers =
             new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
@@ -23,6 +26,12 @@ namespace Android.Content
                     return UsbManager.Instance;
                 case DownloadService:
                     return DownloadManager.Instance;
+                case WifiService:
+                    return Android.Net.Wifi.WifiManager.Instance;
+                case WifiP2pService:
+                    return Android.Net.Wifi.P2p.WifiP2pManager.Instance;
+                case LocationService:
+                    return Android.Locations.LocationManager.Instance;
                 default:
                     return null;
             }
@@ -132,6 +141,22 @@ namespace Android.Content
             return this;
         }
 
+        public Intent PutExtra(string name, int value)
+        {
+            Extras.Put(name, value);
+            return this;
+        }
+
+        public int GetIntExtra(string name, int defaultValue)
+        {
+            return Extras.GetInt(name, defaultValue);
+        }
+
+        public Java.Lang.Object GetParcelableExtra(string name)
+        {
+            return Extras.Get(name);
+        }
+
         public Intent PutExtra(string name, Java.Lang.Object value)
         {
             Extras.Put(name, value);
@@ -148,6 +173,11 @@ namespace Android.Content
 
 namespace Android.OS
 {
+    public class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
+    }
+
     public class Bundle : Java.Lang.Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -165,6 +195,11 @@ namespace Android.OS
         public string[] GetStringArray(string key)
         {
             return values.TryGetValue(key, out object value) ? value as string[] : null;
+        }
+
+        public int GetInt(string key, int defaultValue)
+        {
+            return values.TryGetValue(key, out object value) && value is int number ? number : defaultValue;
         }
 
         public long GetLong(string key)

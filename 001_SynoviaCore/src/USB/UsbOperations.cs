@@ -220,6 +220,10 @@ namespace Synovia.Core.USB
                 receivedMessages = new List<CeciliaMessage>();
                 writableMessages = new Queue<byte[]>();
 
+                // Starts in write turn so the first queued message can be sent; set before the
+                // workers start, so the reader cannot reset it after the writer has sent.
+                readEnabled = false;
+
                 // A fresh token per session; CloseAccessory cancels and disposes it.
                 ioCts = new CancellationTokenSource();
                 ThreadPool.QueueUserWorkItem(WriteMessages, ioCts.Token);
@@ -357,9 +361,6 @@ namespace Synovia.Core.USB
         private void ReadMessages(object cts)
         {
             runningThreads++;
-            // Starts in write turn so the first queued message can be sent.
-            readEnabled = false;
-
             messagesRead = 0;
 
             var token = (CancellationToken)cts;

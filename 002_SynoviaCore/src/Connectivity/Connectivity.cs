@@ -13,7 +13,7 @@ namespace Synovia.Core.Connectivity
     /// Single shared connection state for WiFi Direct and USB. It also supplies the HTTP host
     /// address that other services read.
     /// </summary>
-    public class Connectivity : IConnectivity, IHostAddress
+    public class Connectivity : IConnectivity, IHostAddress, IConnectionState
     {
         private const string PinCode = "12345678";
         private const int UsbDelayMs = 3000;
@@ -60,6 +60,11 @@ namespace Synovia.Core.Connectivity
         }
 
         public string HostAddress { get; private set; }
+
+        public bool IsConnected()
+        {
+            return ConnectionState == ConnectionState.Connected;
+        }
 
         public async Task<bool> ReconnectAsync(string version = null)
         {

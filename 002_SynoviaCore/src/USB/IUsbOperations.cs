@@ -43,6 +43,11 @@ namespace Synovia.Core.USB
 
         event EventHandler<EventArgs> UsbStateChanged;
 
+        /// <summary>
+        /// Raises UsbStateChanged, for an accessory that was attached or detached.
+        /// </summary>
+        void InvokeUsbStateChanged();
+
         Task<string> GetSerialNumber();
 
         /// <summary>
