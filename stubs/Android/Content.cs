@@ -39,6 +39,12 @@ namespace Android.Content
 
         public Java.IO.File FilesDir => Folder("files");
 
+        public string PackageName => "maintenancetool";
+
+        public Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
+
+        public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
+
         public Java.IO.File GetExternalFilesDir(string type)
         {
             return Folder(Path.Combine("external", type ?? string.Empty));

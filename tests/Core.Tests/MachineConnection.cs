@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
 using Autofac;
+using Cloud;
 using Machine;
 using Synovia.Core.Authentication;
 using Synovia.Core.Backup;
@@ -15,8 +16,10 @@ using Synovia.Core.IoT;
 using Synovia.Core.Kbf;
 using Synovia.Core.LicenseData;
 using Synovia.Core.LicenseStatus;
+using Synovia.Core.Login;
 using Synovia.Core.Localization;
 using Synovia.Core.PeriodicTask;
+using Synovia.Core.Reporting;
 using Synovia.Core.Storage;
 using Synovia.Core.Tasks;
 using Synovia.Core.USB;
@@ -39,21 +42,29 @@ namespace Synovia.Core.Tests
                 new HttpModule(), new TaskModule(), new PeriodicTaskModule(), new StorageModule(), new IoTModule(),
                 new KbfModule(), new LicenseDataModule(), new WbfModule(), new ConnectivityModule(), new WifiDirectModule(),
                 new AuthenticationModule(), new UsbDataModule(), new DeviceInfoModule(), new ErrorLogModule(),
-                new FeaturesModule(), new BackupModule(), new SerialNumberStatusModule()
+                new FeaturesModule(), new BackupModule(), new SerialNumberStatusModule(), new LoginModule(), new ReportingModule()
             })
             {
                 builder.RegisterModule(module);
             }
             builder.RegisterInstance(new TestContextProvider()).As<IContextProvider>();
             builder.RegisterType<KeyTranslationProvider>().As<ITranslationProvider>();
+            builder.RegisterType<MobileDeviceInfo.MobileDeviceInfo>().As<MobileDeviceInfo.IMobileDeviceInfo>();
+            builder.RegisterType<ApplicationInfo>().As<IApplicationInfo>();
             Container = builder.Build();
             Machine = new MachineStandIn();
             Machine.ComeInRange();
+            Cloud = new CloudServer();
+            var settings = Container.Resolve<ISettingsStorage>();
+            settings.SetValue(SettingsKey.SignInUrl, Cloud.SignInUrl);
+            settings.SetValue(SettingsKey.ReportUrl, Cloud.ReportUrl);
         }
 
         public IContainer Container { get; }
 
         public MachineStandIn Machine { get; }
+
+        public CloudServer Cloud { get; }
 
         public IConnectivity Connectivity => Container.Resolve<IConnectivity>();
 
@@ -79,6 +90,7 @@ namespace Synovia.Core.Tests
         {
             Connectivity.ReleaseConnection();
             Machine.Dispose();
+            Cloud.Dispose();
             Container.Dispose();
         }
 

@@ -7,6 +7,7 @@ namespace Synovia.Core.IoT
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<Identity>().As<IIdentity>().SingleInstance();
+            builder.RegisterType<IoTClient>().As<IIoTClient>().SingleInstance();
         }
     }
 }

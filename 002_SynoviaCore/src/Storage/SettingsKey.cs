@@ -13,6 +13,8 @@ namespace Synovia.Core.Storage
         Admin,
         SavedDownload,
         RefreshToken,
-        Guest
+        Guest,
+        SignInUrl,
+        ReportUrl
     }
 }
