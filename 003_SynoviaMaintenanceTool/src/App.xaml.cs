@@ -426,9 +426,9 @@ namespace Synovia.MaintenanceTool
                             // beforehand.
                             await Task.Run(() => { UpdateNavigation(null, EventArgs.Empty); });
 
-                            // A firmware update that has left the None state is put back on top
+                            // A firmware update that has left the Idle state is put back on top
                             // after the reset, so the user returns to it instead of the main page.
-                            if (firmwareUpdatePage != null && firmwareUpdatePage.ViewModel.State != FirmwareUpdateState.None)
+                            if (firmwareUpdatePage != null && firmwareUpdatePage.ViewModel.State != FirmwareUpdateState.Idle)
                             {
                                 await Navigation.PushAsync(currentPage);
                             }

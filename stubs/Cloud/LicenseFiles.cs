@@ -59,6 +59,23 @@ namespace Cloud
             return Kbf(license);
         }
 
+        /// <summary>
+        /// A firmware update package: one image per device, each starting with the line
+        /// "&lt;type code&gt; &lt;version&gt;" that the machine stand-in applies, padded to a few chunks.
+        /// </summary>
+        public static byte[] FirmwarePackage(params (string code, HemiDeviceType type, string version)[] images)
+        {
+            return Kbf(images.Select(image => (KbfRecord) new KbfFirmware
+            {
+                DeviceType = (DeviceType) image.type,
+                FirmwareType = FirmwareType.SynoviaProgrammingInterface,
+                MemoryType = MemoryType.InternalFlash,
+                Name = image.code,
+                Version = image.version,
+                Firmware = Encoding.UTF8.GetBytes($"{image.code} {image.version}\n".PadRight(700, '#'))
+            }).ToArray());
+        }
+
         public static byte[] Kbf(params KbfRecord[] records)
         {
             var stream = new MemoryStream();

@@ -15,7 +15,7 @@ using Synovia.Core.LicenseData;
 
 namespace Machine
 {
-    public class WebApi : IDisposable
+    public partial class WebApi : IDisposable
     {
         private readonly MachineState state;
         private readonly HttpListener listener = new HttpListener();
@@ -96,6 +96,8 @@ namespace Machine
                     return Licence(method, query, body, contentType);
                 case "/backup":
                     return Backup(query, body);
+                case "/update":
+                    return Update(method, query, body, contentType);
                 default:
                     return Result("ERROR: unknown path " + path);
             }

@@ -11,6 +11,7 @@ using Synovia.Core.Connectivity;
 using Synovia.Core.DeviceInfo;
 using Synovia.Core.ErrorLog;
 using Synovia.Core.Features;
+using Synovia.Core.FirmwareUpdate;
 using Synovia.Core.Http;
 using Synovia.Core.IoT;
 using Synovia.Core.Kbf;
@@ -42,7 +43,7 @@ namespace Synovia.Core.Tests
                 new HttpModule(), new TaskModule(), new PeriodicTaskModule(), new StorageModule(), new IoTModule(),
                 new KbfModule(), new LicenseDataModule(), new WbfModule(), new ConnectivityModule(), new WifiDirectModule(),
                 new AuthenticationModule(), new UsbDataModule(), new DeviceInfoModule(), new ErrorLogModule(),
-                new FeaturesModule(), new BackupModule(), new SerialNumberStatusModule(), new LoginModule(), new ReportingModule()
+                new FeaturesModule(), new BackupModule(), new SerialNumberStatusModule(), new LoginModule(), new ReportingModule(), new FirmwareUpdateModule()
             })
             {
                 builder.RegisterModule(module);

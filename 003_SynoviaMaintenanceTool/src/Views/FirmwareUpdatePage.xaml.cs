@@ -32,9 +32,9 @@ namespace Synovia.MaintenanceTool.Views
             // Disable back button during installation
             var state = ((FirmwareUpdateViewModel) BindingContext).State;
             // Returning true consumes the back press, so back navigation works only in Idle,
-            // Terminated and Failed; every other state keeps the user on this page.
+            // Done and Failed; every other state keeps the user on this page.
             return state != FirmwareUpdateState.Idle
-                && state != FirmwareUpdateState.Terminated
+                && state != FirmwareUpdateState.Done
                 && state != FirmwareUpdateState.Failed;
         }
 
