@@ -17,7 +17,10 @@ namespace Synovia.MaintenanceTool
     {
         Normal,
         Error,
-        Orange
+        Orange,
+        IconAndText,
+        NoIconAndText,
+        NoIconAndMultilineText
     }
 
     public enum UserAction

@@ -29,5 +29,28 @@ namespace Android.App
 
     public class Activity : Context
     {
+        /// <summary>
+        /// Hook: Android creates the activity.
+        /// </summary>
+        public void PerformCreate(Android.OS.Bundle savedInstanceState)
+        {
+            OnCreate(savedInstanceState);
+        }
+
+        /// <summary>
+        /// Hook: Android delivers an intent to the running activity.
+        /// </summary>
+        public void PerformNewIntent(Intent intent)
+        {
+            OnNewIntent(intent);
+        }
+
+        protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+        }
+
+        protected virtual void OnNewIntent(Intent intent)
+        {
+        }
     }
 }

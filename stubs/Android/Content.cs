@@ -133,6 +133,8 @@ namespace Android.Content
 
         public string Type { get; private set; }
 
+        public string Data { get; set; }
+
         public Android.OS.Bundle Extras { get; } = new Android.OS.Bundle();
 
         public Intent PutExtra(string name, string[] value)

@@ -392,17 +392,17 @@ namespace Synovia.MaintenanceTool.DataStore
         public void SaveDownloadState()
         {
             Log.Debug("Save current order state.");
-            settingsStorage.SetValue(SettingsKey.DataStoreOrderState, GetOrderState());
+            settingsStorage.SetValue(SettingsKey.SavedDownload, GetOrderState());
         }
 
         private string GetSavedDownloadState()
         {
-            return settingsStorage.GetValue(SettingsKey.DataStoreOrderState, string.Empty);
+            return settingsStorage.GetValue(SettingsKey.SavedDownload, string.Empty);
         }
 
         private void ClearSavedDownloadState()
         {
-            settingsStorage.SetValue(SettingsKey.DataStoreOrderState, string.Empty);
+            settingsStorage.SetValue(SettingsKey.SavedDownload, string.Empty);
         }
 
         /// <summary>

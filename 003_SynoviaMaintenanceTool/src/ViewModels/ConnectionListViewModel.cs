@@ -8,7 +8,6 @@ using Synovia.Core.Localization;
 using Synovia.Core.Tasks;
 using Synovia.Core.WifiDirect;
 using Synovia.MaintenanceTool.Dialogs;
-using Synovia.MaintenanceTool.Exceptions;
 using Synovia.MaintenanceTool.Views;
 using Xamarin.Forms;
 

@@ -117,7 +117,7 @@ namespace Synovia.MaintenanceTool.ViewModels
         {
             // Clears the saved marker for an ongoing download as well as the downloaded files, so
             // nothing is resumed later.
-            settingsStorage.RemoveValue(SettingsKey.OngoingDownload);
+            settingsStorage.RemoveValue(SettingsKey.SavedDownload);
             orderDownloader.Clean();
         }
 

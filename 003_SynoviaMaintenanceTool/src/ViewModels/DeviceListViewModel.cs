@@ -7,7 +7,6 @@ using Synovia.Core.FirmwareUpdate.Cecilia;
 using Synovia.Core.Localization;
 using Synovia.Core.Tasks;
 using Synovia.Core.USB;
-using Synovia.MaintenanceTool.Exceptions;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -225,12 +224,12 @@ namespace Synovia.MaintenanceTool.ViewModels
             // and devices of the same type sort by subsystem id.
             viewModels.Sort((first, second) =>
             {
-                if (first.DeviceUpdateState == DeviceUpdateState.NotPossible && second.DeviceUpdateState != DeviceUpdateState.NotPossible)
+                if (first.DeviceUpdateState == DeviceUpdateState.UpdateNotSupported && second.DeviceUpdateState != DeviceUpdateState.UpdateNotSupported)
                 {
                     return 1;
                 }
 
-                if (first.DeviceUpdateState != DeviceUpdateState.NotPossible && second.DeviceUpdateState == DeviceUpdateState.NotPossible)
+                if (first.DeviceUpdateState != DeviceUpdateState.UpdateNotSupported && second.DeviceUpdateState == DeviceUpdateState.UpdateNotSupported)
                 {
                     return -1;
                 }

@@ -96,7 +96,7 @@ namespace Synovia.MaintenanceTool.ViewModels
             // A time based feature stays installable even when all its ids are installed.
             var installableFeature = (anyFeatureMissing || Feature.TimeBased);
 
-            return installableFeature && connectionState == ConnectionState.Open;
+            return installableFeature && connectionState == ConnectionState.Connected;
         }
 
         private ITranslationProvider TranslationProvider { get; }
@@ -169,13 +169,13 @@ namespace Synovia.MaintenanceTool.ViewModels
             {
                 switch (State)
                 {
-                    case FeatureInstallationState.Waiting:
+                    case FeatureInstallationState.Idle:
                         return TranslationProvider.Translate("Waiting");
-                    case FeatureInstallationState.UploadingLicense:
+                    case FeatureInstallationState.Uploading:
                         return TranslationProvider.Translate("UploadingLicense");
-                    case FeatureInstallationState.InstallingLicense:
+                    case FeatureInstallationState.Installing:
                         return TranslationProvider.Translate("InstallingLicense");
-                    case FeatureInstallationState.Complete:
+                    case FeatureInstallationState.Ready:
                         return TranslationProvider.Translate("LicenseInstallationReady");
                     case FeatureInstallationState.Failed:
                         return TranslationProvider.Translate("LicenseInstallationFailed");

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using Synovia.Core.FirmwareUpdate;
 using Synovia.Core.Storage;
-using Synovia.Core.Utility.Version;
 
 namespace Synovia.MaintenanceTool.ViewModels
 {

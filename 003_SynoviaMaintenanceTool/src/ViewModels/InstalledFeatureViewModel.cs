@@ -27,6 +27,11 @@ namespace Synovia.MaintenanceTool.ViewModels
 
         public IDialogService DialogService { get; }
 
+        /// <summary>
+        /// An installed feature is on the machine, not a stored one.
+        /// </summary>
+        public IFeature Feature => null;
+
         public string Name => feature.FeatureName;
 
         public string Description => feature.Description;

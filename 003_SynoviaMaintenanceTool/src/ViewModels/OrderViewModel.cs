@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -25,10 +26,10 @@ namespace Synovia.MaintenanceTool.ViewModels
     {
         private readonly IDisposable disposable;
         private readonly SourceList<IFeatureViewModel> features = new SourceList<IFeatureViewModel>();
-        private readonly ReactiveCommand selected;
+        private readonly ReactiveCommand<Unit, Unit> selected;
         private readonly ObservableAsPropertyHelper<bool> isInstallable;
         private readonly ObservableAsPropertyHelper<bool> isInstalling;
-        private readonly ReactiveCommand install;
+        private readonly ReactiveCommand<Unit, Unit> install;
 
         public IOrder Order { get; }
         public IFeatureStorage FeatureStorage { get; }

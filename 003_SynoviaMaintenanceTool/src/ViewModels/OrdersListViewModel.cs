@@ -82,7 +82,7 @@ namespace Synovia.MaintenanceTool.ViewModels
         private void ConnectivityOnConnectionStateChanged(object sender, ConnectionStateChangedEventArgs args)
         {
             if (args.ConnectionState == ConnectionState.Connected ||
-                args.ConnectionState == ConnectionState.Disconnected)
+                args.ConnectionState == ConnectionState.NotConnected)
             {
                 StartUpdateTask();
             }

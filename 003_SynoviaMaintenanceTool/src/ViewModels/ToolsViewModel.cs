@@ -148,7 +148,7 @@ namespace Synovia.MaintenanceTool.ViewModels
 				Title = translationProvider.Translate(success ? "OperationReady" : "OperationFailed"),
 				Message = translationProvider.Translate(success ? "LicensesHaveBeenRemoved" : "ErrorRemovingLicenses"),
 				PositiveButtonText = translationProvider.Translate("Close"),
-				DialogStyle = success ? DialogStyle.Regular : DialogStyle.Attention
+				DialogStyle = success ? DialogStyle.Normal : DialogStyle.Orange
 			};
 			dialogService.DisplayDialog(settings);
 		}

@@ -13,7 +13,7 @@ using Synovia.MaintenanceTool.ViewModels;
 namespace Synovia.MaintenanceTool.Views
 {
   [XamlCompilation(XamlCompilationOptions.Compile)]
-  public partial class FeaturesInstallationPage : ContentPage, IViewFor<IFeaturesInstallationViewModel>, IActivatable, IDisposable
+  public partial class FeaturesInstallationPage : ContentPage, IViewFor<IFeaturesInstallationViewModel>, IActivatableView, IDisposable
   {
     private readonly INavigation navigation;
 

@@ -10,7 +10,6 @@ using System.Reactive.Concurrency;
 
 namespace Synovia.MaintenanceTool.Views
 {
-    [XamlFilePath("Views/OrdersListPage.xaml")]
     public partial class OrdersListPage : ContentPage, IViewFor<IOrdersListViewModel>, IDisposable
     {
         public static readonly BindableProperty ViewModelProperty =

@@ -361,7 +361,7 @@ namespace Synovia.MaintenanceTool.Dialogs
                 closedEvent.Set();
             });
 
-            var userAction = UserAction.Close;
+            var userAction = UserAction.Cancel;
 
             contextProvider.Activity.RunOnUiThread(() =>
             {
@@ -370,7 +370,7 @@ namespace Synovia.MaintenanceTool.Dialogs
                 .SetCustomTitle(CreateTitle(title, DialogStyle.IconAndText))
                 .SetNegativeButton(translationProvider.Translate(nameof(Fi.Synovia.MaintenanceTool.Resources.Language.Close)), (sender, args) =>
                 {
-                    userAction = UserAction.Close;
+                    userAction = UserAction.Cancel;
                     closedEvent.Set();
                 })
                 .SetPositiveButton(translationProvider.Translate(nameof(Fi.Synovia.MaintenanceTool.Resources.Language.Restore)), (sender, args) =>
