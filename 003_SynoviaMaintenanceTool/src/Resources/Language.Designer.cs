@@ -19,6 +19,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static CultureInfo Culture { get; set; }
 
         public static string AcceptSuccessfulAction => ResourceManager.GetString("AcceptSuccessfulAction", Culture);
+        public static string Activating => ResourceManager.GetString("Activating", Culture);
         public static string AutomationPlatform => ResourceManager.GetString("AutomationPlatform", Culture);
         public static string AutomationPlatformIpi => ResourceManager.GetString("AutomationPlatformIpi", Culture);
         public static string AutomationPlatformPs => ResourceManager.GetString("AutomationPlatformPs", Culture);
@@ -30,6 +31,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string BackupsPageTitle => ResourceManager.GetString("BackupsPageTitle", Culture);
         public static string BusRemoteControl => ResourceManager.GetString("BusRemoteControl", Culture);
         public static string Cancel => ResourceManager.GetString("Cancel", Culture);
+        public static string Cancelled => ResourceManager.GetString("Cancelled", Culture);
         public static string Close => ResourceManager.GetString("Close", Culture);
         public static string CompactDevice => ResourceManager.GetString("CompactDevice", Culture);
         public static string ConfigurationDevice => ResourceManager.GetString("ConfigurationDevice", Culture);
@@ -54,6 +56,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string DeviceTamperedDialogTitle => ResourceManager.GetString("DeviceTamperedDialogTitle", Culture);
         public static string DevicesPresent => ResourceManager.GetString("DevicesPresent", Culture);
         public static string Dli => ResourceManager.GetString("Dli", Culture);
+        public static string Done => ResourceManager.GetString("Done", Culture);
         public static string DownloadCanceled => ResourceManager.GetString("DownloadCanceled", Culture);
         public static string DownloadFailed => ResourceManager.GetString("DownloadFailed", Culture);
         public static string DownloadFinished => ResourceManager.GetString("DownloadFinished", Culture);
@@ -61,6 +64,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string ErrorRemovingLicenses => ResourceManager.GetString("ErrorRemovingLicenses", Culture);
         public static string Errors => ResourceManager.GetString("Errors", Culture);
         public static string FS_CI => ResourceManager.GetString("FS_CI", Culture);
+        public static string Failed => ResourceManager.GetString("Failed", Culture);
         public static string FileSystem => ResourceManager.GetString("FileSystem", Culture);
         public static string FirmwareUpdates => ResourceManager.GetString("FirmwareUpdates", Culture);
         public static string FirmwareUpdatesButtonLabel => ResourceManager.GetString("FirmwareUpdatesButtonLabel", Culture);
@@ -74,8 +78,10 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string HemiWire2F => ResourceManager.GetString("HemiWire2F", Culture);
         public static string HemiWireFeeder => ResourceManager.GetString("HemiWireFeeder", Culture);
         public static string HowToConnect => ResourceManager.GetString("HowToConnect", Culture);
+        public static string Idle => ResourceManager.GetString("Idle", Culture);
         public static string IncludedUpdates => ResourceManager.GetString("IncludedUpdates", Culture);
         public static string Info => ResourceManager.GetString("Info", Culture);
+        public static string Initializing => ResourceManager.GetString("Initializing", Culture);
         public static string InitializingDownload => ResourceManager.GetString("InitializingDownload", Culture);
         public static string InstallAll => ResourceManager.GetString("InstallAll", Culture);
         public static string InstallSelected => ResourceManager.GetString("InstallSelected", Culture);
@@ -121,6 +127,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string PowerSourceMasterMode => ResourceManager.GetString("PowerSourceMasterMode", Culture);
         public static string PressConnectButton => ResourceManager.GetString("PressConnectButton", Culture);
         public static string Reason => ResourceManager.GetString("Reason", Culture);
+        public static string Rebooting => ResourceManager.GetString("Rebooting", Culture);
         public static string Receiver => ResourceManager.GetString("Receiver", Culture);
         public static string ReleaseNoteNotAvailable => ResourceManager.GetString("ReleaseNoteNotAvailable", Culture);
         public static string ReleaseNotes => ResourceManager.GetString("ReleaseNotes", Culture);
@@ -150,9 +157,12 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string Tools => ResourceManager.GetString("Tools", Culture);
         public static string Unknown => ResourceManager.GetString("Unknown", Culture);
         public static string Update => ResourceManager.GetString("Update", Culture);
+        public static string Updating => ResourceManager.GetString("Updating", Culture);
+        public static string Uploading => ResourceManager.GetString("Uploading", Culture);
         public static string UploadingLicense => ResourceManager.GetString("UploadingLicense", Culture);
         public static string UserId => ResourceManager.GetString("UserId", Culture);
         public static string UsernamePlaceholder => ResourceManager.GetString("UsernamePlaceholder", Culture);
+        public static string Validating => ResourceManager.GetString("Validating", Culture);
         public static string Waiting => ResourceManager.GetString("Waiting", Culture);
         public static string WaterCooler => ResourceManager.GetString("WaterCooler", Culture);
         public static string WcpIpi => ResourceManager.GetString("WcpIpi", Culture);

@@ -6,6 +6,7 @@ using Synovia.Core.FirmwareUpdate;
 using Synovia.Core.FirmwareUpdate.Cecilia;
 using Synovia.Core.Localization;
 using Synovia.Core.Tasks;
+using Synovia.MaintenanceTool.Controls;
 using Synovia.Core.USB;
 using System;
 using System.Collections.Concurrent;
@@ -212,7 +213,7 @@ namespace Synovia.MaintenanceTool.ViewModels
                     var fsUpdate = GetDeviceUpdate(firmwareUpdate, HemiDeviceType.HemiWire2F);
                     if (fsUpdate != null)
                     {
-                        viewModel.NewFilesystem = fsUpdate.SwVersion;
+                        viewModel.NewFileSystemVersion = fsUpdate.SwVersion;
                     }
                 }
             }
