@@ -65,6 +65,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string Errors => ResourceManager.GetString("Errors", Culture);
         public static string FS_CI => ResourceManager.GetString("FS_CI", Culture);
         public static string Failed => ResourceManager.GetString("Failed", Culture);
+        public static string Fatal => ResourceManager.GetString("Fatal", Culture);
         public static string FileSystem => ResourceManager.GetString("FileSystem", Culture);
         public static string FirmwareUpdates => ResourceManager.GetString("FirmwareUpdates", Culture);
         public static string FirmwareUpdatesButtonLabel => ResourceManager.GetString("FirmwareUpdatesButtonLabel", Culture);
@@ -77,6 +78,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string HemiTouch => ResourceManager.GetString("HemiTouch", Culture);
         public static string HemiWire2F => ResourceManager.GetString("HemiWire2F", Culture);
         public static string HemiWireFeeder => ResourceManager.GetString("HemiWireFeeder", Culture);
+        public static string High => ResourceManager.GetString("High", Culture);
         public static string HowToConnect => ResourceManager.GetString("HowToConnect", Culture);
         public static string Idle => ResourceManager.GetString("Idle", Culture);
         public static string IncludedUpdates => ResourceManager.GetString("IncludedUpdates", Culture);
@@ -100,6 +102,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string LogOut => ResourceManager.GetString("LogOut", Culture);
         public static string LoginError => ResourceManager.GetString("LoginError", Culture);
         public static string LoginHelp => ResourceManager.GetString("LoginHelp", Culture);
+        public static string Low => ResourceManager.GetString("Low", Culture);
         public static string MIGCool12 => ResourceManager.GetString("MIGCool12", Culture);
         public static string MIGCool20 => ResourceManager.GetString("MIGCool20", Culture);
         public static string MIGFeed20 => ResourceManager.GetString("MIGFeed20", Culture);
@@ -115,6 +118,8 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string MustEnableGPS => ResourceManager.GetString("MustEnableGPS", Culture);
         public static string NewBackupButtonTitle => ResourceManager.GetString("NewBackupButtonTitle", Culture);
         public static string NoAvailableUpdates => ResourceManager.GetString("NoAvailableUpdates", Culture);
+        public static string NoError => ResourceManager.GetString("NoError", Culture);
+        public static string Normal => ResourceManager.GetString("Normal", Culture);
         public static string OperationFailed => ResourceManager.GetString("OperationFailed", Culture);
         public static string OperationOngoing => ResourceManager.GetString("OperationOngoing", Culture);
         public static string OperationReady => ResourceManager.GetString("OperationReady", Culture);
@@ -164,6 +169,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string UsernamePlaceholder => ResourceManager.GetString("UsernamePlaceholder", Culture);
         public static string Validating => ResourceManager.GetString("Validating", Culture);
         public static string Waiting => ResourceManager.GetString("Waiting", Culture);
+        public static string Warning => ResourceManager.GetString("Warning", Culture);
         public static string WaterCooler => ResourceManager.GetString("WaterCooler", Culture);
         public static string WcpIpi => ResourceManager.GetString("WcpIpi", Culture);
         public static string WeldingPanel => ResourceManager.GetString("WeldingPanel", Culture);
