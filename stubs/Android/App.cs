@@ -45,6 +45,23 @@ namespace Android.App
             OnNewIntent(intent);
         }
 
+        public bool IsFinishing { get; protected set; }
+
+        /// <summary>
+        /// Runs the action on the UI thread (Xamarin.Forms' main thread): at once when already on it.
+        /// </summary>
+        public void RunOnUiThread(System.Action action)
+        {
+            if (Xamarin.Forms.Forms.OnMainThread)
+            {
+                action();
+            }
+            else
+            {
+                Xamarin.Forms.Forms.Post(action);
+            }
+        }
+
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)
         {
         }

@@ -45,6 +45,8 @@ namespace Android.Content
 
         public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
 
+        public Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
+
         public Java.IO.File GetExternalFilesDir(string type)
         {
             return Folder(Path.Combine("external", type ?? string.Empty));

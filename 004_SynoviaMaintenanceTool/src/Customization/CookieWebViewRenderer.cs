@@ -1,10 +1,11 @@
 using System;
 using Android.Content;
 using Android.Graphics;
-using Android.Runtime;
 using Android.Webkit;
 using Synovia.MaintenanceTool.Controls;
 using Xamarin.Forms.Platform.Android;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CookieWebView), typeof(Synovia.MaintenanceTool.Customization.CookieWebViewRenderer))]
 
 namespace Synovia.MaintenanceTool.Customization
 {
