@@ -1,38 +1,9 @@
-using Synovia.Core;
-using Synovia.MaintenanceTool.Views;
-using ReactiveUI;
-using Splat;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using Autofac;
-using Synovia.MaintenanceTool.Moq;
-using Synovia.MaintenanceTool.ViewModels;
-using Synovia.MaintenanceTool.Modules;
-using Synovia.Diagnostics.Logging;
 
 namespace Synovia.MaintenanceTool
 {
     public partial class App : Application, IContainerResolver
     {
-        /// <summary>
-        /// Null until SetupContainer runs, so Resolve fails before then.
-        /// </summary>
-        IContainer _container;
-
-        public T Resolve<T>()
-        {
-            return _container.Resolve<T>();
-        }
-        public App()
-        {
-			InitializeComponent();
-        }
-
-        public void SetupContainer()
-        {
-            _container = AutofacContainer.CreateContainer();            
-        }
-
         /// <summary>
         /// Colours must be added before the styles, since each setter reads its colour from
         /// resources by key.
@@ -325,7 +296,7 @@ namespace Synovia.MaintenanceTool
             resources.Add("StringToVisibilityConverter", new Converters.StringToVisibilityConverter());
             resources.Add("FeatureInstallationStateToColorConverter", new Converters.FeatureInstallationStateToColorConverter());
 
-            var symbolHeaderTemplate = new ControlTemplate(LoadSymbolHeaderTemplate);
+            var symbolHeaderTemplate = CreateSymbolTextTemplate();
             resources.Add("SymbolHeaderTemplate", symbolHeaderTemplate);
 
             var symbolHeaderStyle = new Style(typeof(Controls.SymbolHeader))
@@ -347,7 +318,7 @@ namespace Synovia.MaintenanceTool
             };
             resources.Add("SymbolSubheaderStyle", symbolSubheaderStyle);
 
-            var symbolButtonTemplate = new ControlTemplate(LoadSymbolButtonTemplate);
+            var symbolButtonTemplate = new ControlTemplate(new j().LoadDataTemplate);
             resources.Add("SymbolButtonTemplate", symbolButtonTemplate);
 
             resources.Add(new Style(typeof(Controls.SymbolButton))
@@ -379,7 +350,7 @@ namespace Synovia.MaintenanceTool
             };
             resources.Add("InactiveDescriptionTextStyle", inactiveDescriptionTextStyle);
 
-            resources.Add("SelectableFeatureTemplate", new DataTemplate(LoadSelectableFeatureTemplate));
+            resources.Add("SelectableFeatureTemplate", new DataTemplate(CreateConnectorItemCell));
         }
     }
 }

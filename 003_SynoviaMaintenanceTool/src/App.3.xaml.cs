@@ -1,47 +1,15 @@
 using System;
 using System.Linq;
-using System.Reactive.Concurrency;
-using Common.Logging;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-
-using Autofac;
-using Autofac.Core.Registration;
-
-using Synovia.Core;
-using Synovia.Core.CommCore;
-using Synovia.Core.Communication;
-using Synovia.Core.Authentication;
 using Synovia.Core.FirmwareUpdate;
-using Synovia.MaintenanceTool.Services;
-using Synovia.MaintenanceTool.Events;
-using Synovia.MaintenanceTool.State;
 using Synovia.MaintenanceTool.Views;
-using Synovia.MaintenanceTool.ViewModels;
-using Synovia.MaintenanceTool.Resources;
-
-using ReactiveUI;
-
-using MaintenanceTool.Logging;
-
-using Synovia.MaintenanceTool.Forms;
 using Synovia.MaintenanceTool.Controls;
-using Synovia.MaintenanceTool.PageFactories;
-using Synovia.MaintenanceTool.ViewModels.PageViewModels;
-using Synovia.MaintenanceTool.State.Device;
-
-using System.Reactive.Linq;
-using Synovia.Core.Serialization;
-using Synovia.MaintenanceTool.Views.ProductList;
-using System.Reactive.Disposables;
-using Color = Xamarin.Forms.Color;
 
 namespace Synovia.MaintenanceTool
 {
     public partial class App : Application, IContainerResolver
-    {      
-        private static readonly ILog Log = LogManager.GetLogger<App>();
-        
+    {
         private void RefreshNavigationBar()
         {
             navigationPage.BarTextColor = (Color)Resources["SynoviaTextColorPrimary"];
@@ -50,7 +18,7 @@ namespace Synovia.MaintenanceTool
             var modalPage = Navigation.ModalStack.LastOrDefault();
 
             var firmwareUpdatePage = topPage as FirmwareUpdatePage;
-            if (firmwareUpdatePage?.ViewModel?.State == FirmwareUpdateState.FollowingDownload)
+            if (firmwareUpdatePage?.ViewModel?.State == FirmwareUpdateState.Done)
                 UpdateNavigation(this, EventArgs.Empty);
             else if ((topPage is FeatureListPage && modalPage == null) || topPage is FirmwareUpdatesListPage || topPage is ErrorLogPage)
                 UpdateNavigation(this, EventArgs.Empty);

@@ -65,6 +65,10 @@ namespace Synovia.MaintenanceTool
 
         private bool connection = false;
 
+        private DateTimeToLocalizedTimeConverter DateTimeToLocalizedTimeConverter;
+        private DateTimeToLocalizedDateConverter DateTimeToLocalizedDateConverter;
+        private DateTimeToLocalizedStringConverter DateTimeToLocalizedStringConverter;
+
         public App(ContainerBuilder containerBuilder)
         {
             InitializeComponent();
@@ -169,9 +173,7 @@ namespace Synovia.MaintenanceTool
 
         private void OnConnectionLost(object sender, EventArgs eventArgs)
         {
-            MainThreadRunner.BeginInvokeOnMainThread(() =>
-            {
-            });
+            MainThreadRunner.BeginInvokeOnMainThread(RefreshNavigationBar);
         }
 
         /// <summary>
@@ -387,6 +389,29 @@ namespace Synovia.MaintenanceTool
         protected override void OnStart()
         {
             Log.Debug("Start");
+            ContinueSavedDownload();
+        }
+
+        /// <summary>
+        /// An order download that OnSleep saved and that is no longer running resumes for a
+        /// signed-in user; without usage privilege its partial files go.
+        /// </summary>
+        private void ContinueSavedDownload()
+        {
+            var orderState = Container.Resolve<IDataStoreOrderDownloader>().OrderState;
+            if (string.IsNullOrEmpty(settingsStorage.GetValue(SettingsKey.SavedDownload, string.Empty)) ||
+                orderState == OrderState.Downloading || orderState == OrderState.Initializing)
+            {
+                return;
+            }
+            if (UsagePrivilege)
+            {
+                Container.Resolve<DataStoreViewModel>().ResumeToDownload();
+            }
+            else
+            {
+                Container.Resolve<DataStoreViewModel>().CleanPreviousDownload();
+            }
         }
 
         protected override void OnSleep()
@@ -448,6 +473,8 @@ namespace Synovia.MaintenanceTool
                     wifiDirectConnection.ResumeAfterGpsEnabled = false;
                 }
 
+                ContinueSavedDownload();
+
                 // Package lists are refreshed on every resume while a user with usage privilege is
                 // signed in.
                 Container.Resolve<IFirmwareStorage>().PackagesUpdated();
@@ -457,7 +484,7 @@ namespace Synovia.MaintenanceTool
 
         private void SaveSettings()
         {
-            settingsStorage.SetValue(SettingsKey.DataStoreBaseUrl, Container.Resolve<DataStoreViewModel>().DataStoreBaseUrl);
+            settingsStorage.SetValue(SettingsKey.DataStoreUrl, Container.Resolve<DataStoreViewModel>().DataStoreBaseUrl);
         }
 
         public T Resolve<T>()

@@ -18,7 +18,7 @@ namespace Xamarin.Forms
     public static class Forms
     {
         private static readonly BlockingCollection<Action> MainQueue = new BlockingCollection<Action>();
-        private static Thread mainThread;
+        private static readonly Thread MainThread = StartMainThread();
 
         public static Context Context { get; private set; }
 
@@ -32,7 +32,19 @@ namespace Xamarin.Forms
             {
                 return;
             }
-            mainThread = new Thread(() =>
+            Device.PlatformServices = new PlatformServices();
+            DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+            IsInitialized = true;
+        }
+
+        internal static bool OnMainThread => Thread.CurrentThread == MainThread;
+
+        /// <summary>
+        /// The UI thread, which runs what is posted to it, in order.
+        /// </summary>
+        private static Thread StartMainThread()
+        {
+            var thread = new Thread(() =>
             {
                 foreach (var action in MainQueue.GetConsumingEnumerable())
                 {
@@ -46,13 +58,9 @@ namespace Xamarin.Forms
                     }
                 }
             }) { IsBackground = true, Name = "Main" };
-            mainThread.Start();
-            Device.PlatformServices = new PlatformServices();
-            DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
-            IsInitialized = true;
+            thread.Start();
+            return thread;
         }
-
-        internal static bool OnMainThread => Thread.CurrentThread == mainThread;
 
         internal static void Post(Action action)
         {

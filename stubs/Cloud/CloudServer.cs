@@ -39,6 +39,8 @@ namespace Cloud
 
         public string ReportUrl => Address + "/reports";
 
+        public string DataStoreUrl => Address + "/store";
+
         /// <summary>
         /// Hook: the reports received, oldest first.
         /// </summary>

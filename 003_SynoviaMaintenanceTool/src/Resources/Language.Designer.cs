@@ -36,6 +36,12 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string CompactDevice => ResourceManager.GetString("CompactDevice", Culture);
         public static string ConfigurationDevice => ResourceManager.GetString("ConfigurationDevice", Culture);
         public static string Connect => ResourceManager.GetString("Connect", Culture);
+        public static string Connecting => ResourceManager.GetString("Connecting", Culture);
+        public static string ConnectingAttempt => ResourceManager.GetString("ConnectingAttempt", Culture);
+        public static string ConnectionFailed => ResourceManager.GetString("ConnectionFailed", Culture);
+        public static string ConnectionFailedMessage => ResourceManager.GetString("ConnectionFailedMessage", Culture);
+        public static string ConnectionLost => ResourceManager.GetString("ConnectionLost", Culture);
+        public static string ConnectionLostMessage => ResourceManager.GetString("ConnectionLostMessage", Culture);
         public static string ConnectivityDevice => ResourceManager.GetString("ConnectivityDevice", Culture);
         public static string ConnectivityDeviceOrSetupPanel => ResourceManager.GetString("ConnectivityDeviceOrSetupPanel", Culture);
         public static string ContactToSynovia => ResourceManager.GetString("ContactToSynovia", Culture);
@@ -55,6 +61,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string DeviceTamperedDialogMessage => ResourceManager.GetString("DeviceTamperedDialogMessage", Culture);
         public static string DeviceTamperedDialogTitle => ResourceManager.GetString("DeviceTamperedDialogTitle", Culture);
         public static string DevicesPresent => ResourceManager.GetString("DevicesPresent", Culture);
+        public static string Disconnect => ResourceManager.GetString("Disconnect", Culture);
         public static string Dli => ResourceManager.GetString("Dli", Culture);
         public static string Done => ResourceManager.GetString("Done", Culture);
         public static string DownloadCanceled => ResourceManager.GetString("DownloadCanceled", Culture);
@@ -134,6 +141,7 @@ namespace Fi.Synovia.MaintenanceTool.Resources
         public static string Reason => ResourceManager.GetString("Reason", Culture);
         public static string Rebooting => ResourceManager.GetString("Rebooting", Culture);
         public static string Receiver => ResourceManager.GetString("Receiver", Culture);
+        public static string ReconnectFailedMessage => ResourceManager.GetString("ReconnectFailedMessage", Culture);
         public static string ReleaseNoteNotAvailable => ResourceManager.GetString("ReleaseNoteNotAvailable", Culture);
         public static string ReleaseNotes => ResourceManager.GetString("ReleaseNotes", Culture);
         public static string RemovingLicenses => ResourceManager.GetString("RemovingLicenses", Culture);

@@ -176,29 +176,29 @@ namespace Synovia.MaintenanceTool.ViewModels
         public ICommand FirmwareUpdatesCommand => new Command(NavigateToFirmwareUpdates);
 
         /// <summary>
-        /// Licenses, orders and backups are only enabled while UsbState is Firmware.
+        /// Licenses, orders and backups are only enabled while no USB link is up (they run over WiFi Direct).
         /// </summary>
         public ICommand LicensesCommand => new Command(
             NavigateToFeatures,
-            () => UsbState == UsbState.Firmware);
+            () => UsbState == UsbState.Disconnected);
 
         public ICommand OrdersCommand => new Command(
             NavigateToOrders,
-            () => UsbState == UsbState.Firmware);
+            () => UsbState == UsbState.Disconnected);
 
         public ICommand BackupsCommand => new Command(
             NavigateToBackups,
-            () => UsbState == UsbState.Firmware);
+            () => UsbState == UsbState.Disconnected);
 
         public ICommand DataStoreCommand => new Command(NavigateToDataStore);
 
         /// <summary>
-        /// The error log also needs an active connection on top of the Firmware USB state.
+        /// The error log also needs an active connection on top of no USB link.
         /// </summary>
         public ICommand ErrorLogCommand => new Command(
             NavigateToErrorLog, 
             () => ConnectionState == ConnectionState.Connected 
-            && UsbState == UsbState.Firmware);
+            && UsbState == UsbState.Disconnected);
 
         public ICommand ConnectCommand => new Command(NavigateToConnectionList);
 
@@ -237,13 +237,13 @@ namespace Synovia.MaintenanceTool.ViewModels
 
         /// <summary>
         /// The warning appears only when connected and the serial number status is
-        /// SerialNumberExpired. The dialog is shown from a task started by the task factory and is
+        /// Tampered. The dialog is shown from a task started by the task factory and is
         /// awaited.
         /// </summary>
         private async Task DisplayWarningIfDeviceTampered()
         {
             if (ConnectionState == ConnectionState.Connected
-                && statusProvider.Status == SerialNumberStatus.SerialNumberExpired)
+                && statusProvider.Status == SerialNumberStatus.Tampered)
             {
                 await taskFactory.StartNew(() =>
                 {
