@@ -42,7 +42,7 @@ namespace Android.App
         public Context Context { get; }
 
         /// <summary>
-        /// Hook: the dialog on top, or null.
+        /// Hook: the dialog on top of the running activity, or null.
         /// </summary>
         public static Dialog Current
         {
@@ -50,7 +50,7 @@ namespace Android.App
             {
                 lock (Showing)
                 {
-                    return Showing.LastOrDefault();
+                    return Showing.LastOrDefault(dialog => dialog.Context == Application.Context);
                 }
             }
         }

@@ -14,10 +14,10 @@ namespace Synovia.MaintenanceTool.Tests
 {
     public class DataStoreTests
     {
-        private static async Task<string> StoreSessionCookie(PhoneApp phone)
+        private static async Task<string> StoreSessionCookie(PhoneSession phone)
         {
             using var client = new HttpClient();
-            var request = new HttpRequestMessage(HttpMethod.Get, phone.Cloud.DataStoreUrl + "?hemi=true&androidserial=app-1");
+            var request = new HttpRequestMessage(HttpMethod.Get, phone.Phone.Cloud.DataStoreUrl + "?hemi=true&androidserial=app-1");
             request.Headers.Authorization = new AuthenticationHeaderValue("Basic",
                 Convert.ToBase64String(Encoding.UTF8.GetBytes(CloudServer.StoreUser + ":" + CloudServer.StorePassword)));
             var response = await client.SendAsync(request);
@@ -27,10 +27,10 @@ namespace Synovia.MaintenanceTool.Tests
         [Fact]
         public async Task OrderDownloadFillsStoragesAndOrders()
         {
-            using var phone = new PhoneApp();
+            using var phone = new PhoneSession();
             var downloader = phone.Resolve<IDataStoreOrderDownloader>();
 
-            await downloader.DownloadOrderAsync(phone.Cloud.DataStoreUrl + "/orders/1001_order.json", await StoreSessionCookie(phone));
+            await downloader.DownloadOrderAsync(phone.Phone.Cloud.DataStoreUrl + "/orders/1001_order.json", await StoreSessionCookie(phone));
 
             Assert.Equal(OrderState.Finished, downloader.OrderState);
             var feature = Assert.Single(phone.Resolve<IFeatureStorage>().Features);
@@ -45,10 +45,10 @@ namespace Synovia.MaintenanceTool.Tests
         [Fact]
         public async Task WrongCookieFailsWithoutPartialFiles()
         {
-            using var phone = new PhoneApp();
+            using var phone = new PhoneSession();
             var downloader = phone.Resolve<IDataStoreOrderDownloader>();
 
-            await downloader.DownloadOrderAsync(phone.Cloud.DataStoreUrl + "/orders/1001_order.json", "session=forged");
+            await downloader.DownloadOrderAsync(phone.Phone.Cloud.DataStoreUrl + "/orders/1001_order.json", "session=forged");
 
             Assert.Equal(OrderState.Failed, downloader.OrderState);
             var features = phone.Resolve<IFeatureStorage>();
