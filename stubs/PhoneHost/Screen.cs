@@ -198,7 +198,7 @@ namespace PhoneHost
             }
             if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
             {
-                int number = Add(Kind.Tap, a => tap.Command?.Execute(tap.CommandParameter));
+                int number = Add(Kind.Tap, a => tap.SendTapped(view));
                 Line(indent, $"[{number}] (touch)");
                 indent++;
             }

@@ -126,7 +126,7 @@ namespace Synovia.MaintenanceTool.ViewModels
                 {
                     Log.Warn($"Taking the backup failed: {exception.Message}");
                 }
-                dialogService.CloseDialog();
+                progress.OnCompleted();
                 if (backup == null)
                 {
                     ShowResult(false);
@@ -156,7 +156,7 @@ namespace Synovia.MaintenanceTool.ViewModels
             var progress = new BehaviorSubject<int>(0);
             dialogService.DisplayProgressBarDialog(translationProvider.Translate("Restore"), backup.Name, progress);
             bool restored = await backupUploader.UploadBackup(new ProgressListener(progress), backup.BackupData).ConfigureAwait(false);
-            dialogService.CloseDialog();
+            progress.OnCompleted();
             ShowResult(restored);
         }
 

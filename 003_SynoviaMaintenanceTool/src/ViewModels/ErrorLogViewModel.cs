@@ -35,6 +35,7 @@ namespace Synovia.MaintenanceTool.ViewModels
             this.translationProvider = translationProvider;
             this.taskFactory = taskFactory;
             activeErrorMonitor.ActiveErrorsChanged += (sender, args) => MainThreadRunner.BeginInvokeOnMainThread(UpdateActiveErrorDevice);
+            deviceListViewModel.Devices.CollectionChanged += (sender, args) => Refresh().Forget();
         }
 
         public ExtendedObservableCollection<ErrorViewModel> ErrorList { get; } = new ExtendedObservableCollection<ErrorViewModel>();

@@ -86,10 +86,10 @@ namespace Synovia.MaintenanceTool.ViewModels
 		/// <summary>
 		/// A new Command is created on every read, and the list is rebuilt on connection changes,
 		/// so each rebuilt item gets a command whose CanExecute sees the current state. Deletion is
-		/// enabled only when both the connection and USB report Connected.
+		/// enabled only when connected over WiFi Direct, the link the machine's licence API is on.
 		/// </summary>
 		private ICommand DeleteAllLicensesCommand => new Command(DeleteAllLicenses,
-				() => (connectivity.ConnectionState == ConnectionState.Connected) & (connectivity.UsbState == UsbState.Connected));
+				() => (connectivity.ConnectionState == ConnectionState.Connected) & (connectivity.ConnectionType == ConnectionType.WifiDirect));
 		private ICommand ResetWifiCommand => new Command(ResetWifi);
 		private ICommand ResetPrivilegeCommand => new Command(ResetPrivilege);
 
