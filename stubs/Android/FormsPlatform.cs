@@ -46,6 +46,7 @@ namespace Xamarin.Forms
         {
             var thread = new Thread(() =>
             {
+                SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
                 foreach (var action in MainQueue.GetConsumingEnumerable())
                 {
                     try
@@ -97,6 +98,32 @@ namespace Xamarin.Forms
         public static void WaitForMainThread()
         {
             RunOnMainThread(() => true);
+        }
+
+        /// <summary>
+        /// The UI thread's context, as Android's looper gives it: awaits on the UI thread continue
+        /// there.
+        /// </summary>
+        private class MainThreadContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                MainQueue.Add(() => callback(state));
+            }
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                RunOnMainThread(() =>
+                {
+                    callback(state);
+                    return true;
+                });
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
         }
 
         private class SystemResourcesProvider : ISystemResourcesProvider
