@@ -25,6 +25,9 @@ namespace PhoneHost
         private readonly List<Touchable> touchables = new List<Touchable>();
         private readonly Dictionary<CookieWebView, WebViewRenderer> webViews = new Dictionary<CookieWebView, WebViewRenderer>();
         private StringBuilder text;
+        private int activitiesShown;
+        private int toastsShown;
+        private int mailsShown;
 
         public Screen(Phone phone)
         {
@@ -53,6 +56,7 @@ namespace PhoneHost
             {
                 touchables.Clear();
                 text = new StringBuilder();
+                RenderPhoneEvents();
                 if (AndroidDialog.Current is AndroidDialog dialog)
                 {
                     RenderDialog(dialog);
@@ -327,6 +331,43 @@ namespace PhoneHost
             {
                 int number = Add(Kind.Tap, a => renderer.Control.FollowLink(link.Value));
                 Line(indent, $"[{number}] (link) {link.Key}");
+            }
+        }
+
+        /// <summary>
+        /// What happened outside the app since the last screen: activities it started (an e-mail),
+        /// toasts, and mails the sign-in service sent.
+        /// </summary>
+        private void RenderPhoneEvents()
+        {
+            var activities = Android.App.Application.StartedActivities;
+            lock (activities)
+            {
+                foreach (var intent in activities.Skip(activitiesShown))
+                {
+                    Line(0, $"(Android opens {intent.Action}{(intent.Type == null ? "" : " " + intent.Type)}" +
+                            $"{(intent.Extras.GetStringArray(Android.Content.Intent.ExtraEmail) is string[] to ? " to " + string.Join(", ", to) : "")}" +
+                            $"{(intent.Data == null ? "" : " " + intent.Data)})");
+                }
+                activitiesShown = activities.Count;
+            }
+            var toasts = Android.App.Application.Toasts;
+            lock (toasts)
+            {
+                foreach (var toast in toasts.Skip(toastsShown))
+                {
+                    Line(0, $"(toast: {toast})");
+                }
+                toastsShown = toasts.Count;
+            }
+            var mails = phone.Cloud.RecoveryRequests;
+            lock (mails)
+            {
+                foreach (var mail in mails.Skip(mailsShown))
+                {
+                    Line(0, $"(the sign-in service mails a password reset to {mail})");
+                }
+                mailsShown = mails.Count;
             }
         }
 
