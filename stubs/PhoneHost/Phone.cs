@@ -4,10 +4,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reactive.Concurrency;
+using System.Threading;
 using Android.Content;
 using Android.Hardware.Usb;
 using Cloud;
 using Machine;
+using ReactiveUI;
 using Synovia.Core.Storage;
 using Synovia.MaintenanceTool;
 using Xamarin.Forms;
@@ -29,6 +32,9 @@ namespace PhoneHost
             settings.SetValue(SettingsKey.SignInUrl, Cloud.SignInUrl);
             settings.SetValue(SettingsKey.ReportUrl, Cloud.ReportUrl);
             settings.SetValue(SettingsKey.DataStoreUrl, Cloud.DataStoreUrl);
+            // As on Android, ReactiveUI's main thread work runs on the UI thread, inline when it is
+            // already there.
+            RxApp.MainThreadScheduler = Forms.RunOnMainThread(() => new SynchronizationContextScheduler(SynchronizationContext.Current, false));
             Forms.RunOnMainThread(() =>
             {
                 Activity.PerformCreate(null);

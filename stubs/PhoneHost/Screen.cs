@@ -32,6 +32,7 @@ namespace PhoneHost
         public Screen(Phone phone)
         {
             this.phone = phone;
+            MarkPhoneEventsSeen();
         }
 
         private enum Kind
@@ -81,6 +82,7 @@ namespace PhoneHost
         /// </summary>
         public string Execute(string command)
         {
+            MarkPhoneEventsSeen();
             string[] words = command.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0)
             {
@@ -335,39 +337,39 @@ namespace PhoneHost
         }
 
         /// <summary>
-        /// What happened outside the app since the last screen: activities it started (an e-mail),
-        /// toasts, and mails the sign-in service sent.
+        /// What happened outside the app since the last command: activities it started (an
+        /// e-mail), toasts, and mails the sign-in service sent.
         /// </summary>
         private void RenderPhoneEvents()
         {
-            var activities = Android.App.Application.StartedActivities;
-            lock (activities)
+            foreach (var intent in Snapshot(Android.App.Application.StartedActivities).Skip(activitiesShown))
             {
-                foreach (var intent in activities.Skip(activitiesShown))
-                {
-                    Line(0, $"(Android opens {intent.Action}{(intent.Type == null ? "" : " " + intent.Type)}" +
-                            $"{(intent.Extras.GetStringArray(Android.Content.Intent.ExtraEmail) is string[] to ? " to " + string.Join(", ", to) : "")}" +
-                            $"{(intent.Data == null ? "" : " " + intent.Data)})");
-                }
-                activitiesShown = activities.Count;
+                Line(0, $"(Android opens {intent.Action}{(intent.Type == null ? "" : " " + intent.Type)}" +
+                        $"{(intent.Extras.GetStringArray(Android.Content.Intent.ExtraEmail) is string[] to ? " to " + string.Join(", ", to) : "")}" +
+                        $"{(intent.Data == null ? "" : " " + intent.Data)})");
             }
-            var toasts = Android.App.Application.Toasts;
-            lock (toasts)
+            foreach (var toast in Snapshot(Android.App.Application.Toasts).Skip(toastsShown))
             {
-                foreach (var toast in toasts.Skip(toastsShown))
-                {
-                    Line(0, $"(toast: {toast})");
-                }
-                toastsShown = toasts.Count;
+                Line(0, $"(toast: {toast})");
             }
-            var mails = phone.Cloud.RecoveryRequests;
-            lock (mails)
+            foreach (var mail in Snapshot(phone.Cloud.RecoveryRequests).Skip(mailsShown))
             {
-                foreach (var mail in mails.Skip(mailsShown))
-                {
-                    Line(0, $"(the sign-in service mails a password reset to {mail})");
-                }
-                mailsShown = mails.Count;
+                Line(0, $"(the sign-in service mails a password reset to {mail})");
+            }
+        }
+
+        private void MarkPhoneEventsSeen()
+        {
+            activitiesShown = Snapshot(Android.App.Application.StartedActivities).Count;
+            toastsShown = Snapshot(Android.App.Application.Toasts).Count;
+            mailsShown = Snapshot(phone.Cloud.RecoveryRequests).Count;
+        }
+
+        private static List<T> Snapshot<T>(List<T> list)
+        {
+            lock (list)
+            {
+                return list.ToList();
             }
         }
 

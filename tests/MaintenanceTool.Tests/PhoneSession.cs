@@ -64,20 +64,63 @@ namespace Synovia.MaintenanceTool.Tests
         }
 
         /// <summary>
-        /// The number the screen gives the line that holds the text.
+        /// The number the screen gives the thing that shows the text.
         /// </summary>
-        public string NumberOf(string text)
+        public string NumberOf(string text) => Number(text, (line, at) => line.LastIndexOf('[', at));
+
+        /// <summary>
+        /// The number of the list row that holds the text.
+        /// </summary>
+        public int RowOf(string text) => int.Parse(Number(text, (line, at) => line.IndexOf('[')));
+
+        private string Number(string text, Func<string, int, int> bracket)
         {
             foreach (var line in Show().Split('\n'))
             {
                 int at = line.IndexOf(text, StringComparison.Ordinal);
-                int open = line.LastIndexOf('[', at < 0 ? 0 : at);
-                if (at >= 0 && open >= 0)
+                int open = at < 0 ? -1 : bracket(line, at);
+                if (open >= 0)
                 {
                     return line.Substring(open + 1, line.IndexOf(']', open) - open - 1);
                 }
             }
             throw new InvalidOperationException($"'{text}' is not on the screen:\n{Show()}");
+        }
+
+        public string Tap(string text)
+        {
+            return Do($"tap {NumberOf(text)}");
+        }
+
+        public async Task<string> SignIn(string user, string password)
+        {
+            Do($"type {NumberOf("E-mail:")} {user}", $"type {NumberOf("Password:")} {password}");
+            Tap("<Sign in>");
+            return await WaitFor("<Firmware updates");
+        }
+
+        /// <summary>
+        /// Connects to the machine over WiFi Direct from the main page.
+        /// </summary>
+        public async Task<string> Connect()
+        {
+            Tap("<CONNECT>");
+            await WaitFor("<1740512>");
+            Tap("<1740512>");
+            return await WaitFor("<DISCONNECT>");
+        }
+
+        /// <summary>
+        /// Downloads the data store's order from the store page and returns to the main page.
+        /// </summary>
+        public async Task DownloadOrder(string orderLink)
+        {
+            Tap("<Data store>");
+            await WaitFor(orderLink);
+            Tap(orderLink);
+            await WaitFor("DOWNLOAD FINISHED");
+            Tap("<BACK TO MAIN PAGE>");
+            await WaitFor("<Firmware updates");
         }
 
         public void Dispose()

@@ -154,6 +154,8 @@ namespace Synovia.MaintenanceTool.ViewModels
         {
             ceciliaFirmwareUpdater.ClearUpdateDone();
             State = FirmwareUpdateState.Idle;
+            // The installed licence now hides this update, so the list is read again.
+            firmwareStorage.PackagesUpdated();
             if (navigation.NavigationStack.LastOrDefault() is FirmwareUpdatePage)
             {
                 await navigation.PopAsync();

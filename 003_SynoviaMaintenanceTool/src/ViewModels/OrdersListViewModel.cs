@@ -65,6 +65,9 @@ namespace Synovia.MaintenanceTool.ViewModels
             Orders = new ObservableCollectionExtended<ExtendedGroup<IOrderViewModel>>();
 
             connectivity.ConnectionStateChanged += ConnectivityOnConnectionStateChanged;
+            // A new order is stored before its features are moved into the storage, so the list is
+            // rebuilt again once they are there.
+            featureStorage.Updated += (sender, args) => StartUpdateTask();
             
             var ordersConnection = orderStorage.Orders.Connect()
                 .Subscribe(_ => StartUpdateTask());
