@@ -40,6 +40,31 @@ namespace Synovia.MaintenanceTool.Tests
         }
 
         [Fact]
+        public async Task LicenceIsSelectedInstalledAndShown()
+        {
+            using var phone = new PhoneSession();
+            await phone.SignIn("user@example.com", "user-pass");
+            await phone.Connect();
+            await phone.DownloadOrder(Order1001);
+            phone.Tap("<Licences");
+            await phone.WaitFor("WisePulse");
+
+            phone.Do($"tap {phone.RowOf("WisePulse") + 1}");
+            Assert.Contains("Welding programs", await phone.WaitFor("DIALOG"));
+            phone.Tap("<Close>");
+            phone.Do($"tap {phone.RowOf("WisePulse")}");
+            await phone.WaitFor("<INSTALL SELECTED>");
+            phone.Tap("<INSTALL SELECTED>");
+            Assert.Contains("WisePulse | Licence installed", await phone.WaitFor("Licence installed"));
+            phone.Tap("<BACK>");
+
+            Assert.Single(phone.Phone.Machine.State.InstalledLicences);
+            string list = await phone.WaitFor("FEATURES");
+            Assert.Contains("WisePulse | Pulse welding | 1", list);
+            Assert.Contains("FEATURES", list);
+        }
+
+        [Fact]
         public async Task FirmwareUpdateOverWifiDirectEndsDone()
         {
             using var phone = new PhoneSession();
