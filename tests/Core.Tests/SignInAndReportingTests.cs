@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -48,10 +50,23 @@ namespace Synovia.Core.Tests
             loginUtility.SaveUsagePrivileges();
             bool expired = false;
             auth0.RefreshTokenExpired += (s, e) => expired = true;
+            var settings = app.Resolve<ISettingsStorage>();
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            settings.SetValue(SettingsKey.SignInUrl, $"http://127.0.0.1:{((IPEndPoint) closed.LocalEndpoint).Port}/auth");
+            closed.Stop();
+
+            var offline = new Auth0(settings, new CryptographyUtility(), app.Resolve<IRecoverPassword>(), loginUtility);
+            offline.RefreshTokenExpired += (s, e) => expired = true;
+            await offline.GetIdToken();
+            Assert.False(expired);
+            Assert.True(loginUtility.CheckUsagePrivileges());
+
+            settings.SetValue(SettingsKey.SignInUrl, app.Cloud.SignInUrl);
             app.Cloud.ExpireSessions();
             await Task.Delay(1100);
 
-            var renewed = new Auth0(app.Resolve<ISettingsStorage>(), new CryptographyUtility(), app.Resolve<IRecoverPassword>(), loginUtility);
+            var renewed = new Auth0(settings, new CryptographyUtility(), app.Resolve<IRecoverPassword>(), loginUtility);
             renewed.RefreshTokenExpired += (s, e) => expired = true;
             Assert.Null(await renewed.GetIdToken());
 

@@ -33,6 +33,7 @@ namespace Synovia.Core.Login
         private string idToken;
         private DateTime idTokenExpires;
         private JObject userProfile;
+        private bool refused;
 
         public Auth0(ISettingsStorage settingsStorage, ICryptographyUtility cryptographyUtility, IRecoverPassword recoverPassword,
             ILoginUtility loginUtility)
@@ -102,7 +103,8 @@ namespace Synovia.Core.Login
 
         /// <summary>
         /// The current id token, renewed with the refresh token when it has expired. A refused
-        /// renewal ends the session: the usage rights go and RefreshTokenExpired is raised.
+        /// renewal ends the session: the usage rights go and RefreshTokenExpired is raised. A service
+        /// that is not reached leaves the session as it is.
         /// </summary>
         public async Task<string> GetIdToken()
         {
@@ -115,7 +117,7 @@ namespace Synovia.Core.Login
             {
                 ["grant_type"] = "refresh_token", ["client_id"] = ClientId, ["refresh_token"] = cryptographyUtility.Decrypt(refreshToken)
             }).ConfigureAwait(false);
-            if (tokens == null)
+            if (tokens == null && (refreshToken == null || refused))
             {
                 Log.Info("The session could not be renewed");
                 settingsStorage.RemoveValue(SettingsKey.RefreshToken);
@@ -136,6 +138,7 @@ namespace Synovia.Core.Login
         private async Task<JObject> RequestTokensAsync(JObject request)
         {
             idToken = null;
+            refused = false;
             try
             {
                 using (var response = await Client.PostAsync(BaseUrl + "/oauth/token",
@@ -145,6 +148,7 @@ namespace Synovia.Core.Login
                     if (!response.IsSuccessStatusCode)
                     {
                         Log.Info($"Sign-in refused: {(int) response.StatusCode} {body}");
+                        refused = true;
                         return null;
                     }
                     var tokens = JObject.Parse(body);
