@@ -25,6 +25,14 @@ namespace Android.App
         /// Hook: the toasts the app showed, oldest first.
         /// </summary>
         public static List<string> Toasts { get; } = new List<string>();
+
+        /// <summary>
+        /// Hook: Android ends the app's process; the system's services go on.
+        /// </summary>
+        public static void EndProcess()
+        {
+            Context.EndProcess();
+        }
     }
 
     public class Activity : Context

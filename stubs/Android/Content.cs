@@ -18,9 +18,15 @@ namespace Android.Content
         private static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> Receivers =
             new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
 
+        private static int process;
+        private readonly int createdIn = process;
+
+        /// <summary>
+        /// A context of an ended process gets no system services: its code no longer runs on Android.
+        /// </summary>
         public Java.Lang.Object GetSystemService(string name)
         {
-            switch (name)
+            switch (createdIn == process ? name : null)
             {
                 case UsbService:
                     return UsbManager.Instance;
@@ -82,6 +88,18 @@ namespace Android.Content
             foreach (var receiver in receivers)
             {
                 receiver.OnReceive(this, intent);
+            }
+        }
+
+        /// <summary>
+        /// The app's process ends: its broadcast receivers go and its contexts are ended.
+        /// </summary>
+        internal static void EndProcess()
+        {
+            lock (Receivers)
+            {
+                Receivers.Clear();
+                process++;
             }
         }
 

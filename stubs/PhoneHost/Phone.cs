@@ -46,7 +46,7 @@ namespace PhoneHost
 
         public CloudServer Cloud { get; }
 
-        public MainActivity Activity { get; }
+        public MainActivity Activity { get; private set; }
 
         public App App => (App) Activity.LoadedApplication;
 
@@ -93,6 +93,21 @@ namespace PhoneHost
             Forms.RunOnMainThread(() =>
             {
                 App.SendResume();
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Android ends the app's process in the background and the user opens the app again: a new
+        /// activity is created and started, while the stand-ins and Android's services go on.
+        /// </summary>
+        public void Restart()
+        {
+            Forms.RunOnMainThread(() =>
+            {
+                Android.App.Application.EndProcess();
+                Activity = new MainActivity();
+                Activity.PerformCreate(null);
                 return true;
             });
         }

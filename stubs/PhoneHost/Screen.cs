@@ -19,7 +19,7 @@ namespace PhoneHost
 {
     public class Screen
     {
-        public const string Help = "Commands: tap N, type N text, pick N item, back, menu, refresh, usb in, usb out, sleep, resume, quit; an empty line shows the screen again.";
+        public const string Help = "Commands: tap N, type N text, pick N item, back, menu, refresh, usb in, usb out, sleep, resume, restart, quit; an empty line shows the screen again.";
 
         private readonly Phone phone;
         private readonly List<Touchable> touchables = new List<Touchable>();
@@ -113,6 +113,9 @@ namespace PhoneHost
                     return null;
                 case "resume":
                     phone.Resume();
+                    return null;
+                case "restart":
+                    phone.Restart();
                     return null;
                 default:
                     return "Unknown command. " + Help;

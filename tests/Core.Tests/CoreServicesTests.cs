@@ -34,6 +34,7 @@ namespace Synovia.Core.Tests
             Assert.Equal("body", await http.DownloadStringAsync(server.Url + "missing"));
             await Assert.ThrowsAsync<HttpException>(() => http.DownloadStringAsync(server.Url + "missing", CancellationToken.None, null, true));
             await Assert.ThrowsAsync<HttpException>(() => http.DownloadFileAsync(server.Url + "missing", CancellationToken.None, null, null, true));
+            await Assert.ThrowsAsync<HttpException>(() => http.DownloadFileAsync(server.Url + "ok", new CancellationToken(true)));
 
             var probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();

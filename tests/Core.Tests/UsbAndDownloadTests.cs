@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -26,12 +27,14 @@ namespace Synovia.Core.Tests
         }
 
         [Fact]
-        public async Task BackgroundDownloaderSavesPackageSentWithCookie()
+        public async Task BackgroundDownloaderSavesPackageSentWithCookieAndResumesById()
         {
             string receivedCookie = null;
+            using var held = new ManualResetEventSlim();
             using var server = new LocalHttpServer(context =>
             {
                 receivedCookie = context.Request.Headers["Cookie"];
+                held.Wait(TimeSpan.FromSeconds(10));
                 byte[] body = Encoding.ASCII.GetBytes("package bytes");
                 context.Response.OutputStream.Write(body, 0, body.Length);
             });
@@ -46,12 +49,18 @@ namespace Synovia.Core.Tests
             var downloader = new BackgroundDownloader.BackgroundDownloader(new Tasks.TaskFactory(), contextProvider, new FileWriter());
 
             Assert.True(downloader.StartPackageDownload(item, "session=abc", out long id));
-            for (int i = 0; i < 100 && item.DownloadState != DownloadState.Finished; i++)
+            // A new process resumes the download that is still running from its saved id.
+            var resumed = new TestDownloadItem { Name = item.Name, PackageUrl = item.PackageUrl, PackageDownloadPath = item.PackageDownloadPath, DownloadId = id };
+            var restarted = new BackgroundDownloader.BackgroundDownloader(new Tasks.TaskFactory(), contextProvider, new FileWriter());
+            Assert.True(restarted.StartPackageDownload(resumed, "session=abc", out long resumedId));
+            Assert.Equal(id, resumedId);
+            held.Set();
+            for (int i = 0; i < 100 && resumed.DownloadState != DownloadState.Finished; i++)
             {
                 await Task.Delay(100);
             }
 
-            Assert.Equal(DownloadState.Finished, item.DownloadState);
+            Assert.Equal(DownloadState.Finished, resumed.DownloadState);
             Assert.Equal("session=abc", receivedCookie);
             Assert.Equal("package bytes", File.ReadAllText(Path.Combine(item.PackageDownloadPath, "firmware.kbf")));
             Assert.Equal("Notes", File.ReadAllText(Path.Combine(item.PackageDownloadPath, "update-release_notes.txt")));

@@ -221,13 +221,19 @@ namespace Synovia.MaintenanceTool.Tests
 
             await phone.WaitFor(Order1001);
             phone.Tap(Order1001);
-            await phone.WaitFor("<CANCEL>");
+            var downloader = phone.Resolve<IDataStoreOrderDownloader>();
+            for (int i = 0; i < 100 && !(downloader.OrderState == OrderState.Downloading && downloader.Downloads.Items.Any(d => d.DownloadId != -1)); i++)
+            {
+                await Task.Delay(20);
+            }
             phone.Do("sleep");
             Assert.NotEqual("", phone.Resolve<ISettingsStorage>().GetValue(SettingsKey.SavedDownload, ""));
-            phone.Do("resume");
+            phone.Do("restart");
             Assert.Contains("DOWNLOAD FINISHED", await phone.WaitFor("DOWNLOAD FINISHED"));
             Assert.Equal(OrderState.Finished, phone.Resolve<IDataStoreOrderDownloader>().OrderState);
             Assert.Single(phone.Resolve<IFirmwareStorage>().Firmwares);
+            phone.Tap("<BACK TO MAIN PAGE>");
+            Assert.Contains("<Firmware updates (1)>", await phone.WaitFor("<Firmware updates (1)>"));
         }
 
         [Fact]

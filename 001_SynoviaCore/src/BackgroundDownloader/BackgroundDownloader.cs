@@ -50,9 +50,8 @@ namespace Synovia.Core.BackgroundDownloader
         }
 
         /// <summary>
-        /// Returns true only when a new download is enqueued. When the item already has a
-        /// DownloadId, polling resumes for that id, the method returns false and downloadId stays
-        /// -1.
+        /// Returns true when a new download is enqueued, or when the item already has a
+        /// DownloadId and polling resumes for that id; downloadId is the id polled.
         /// </summary>
         public bool StartPackageDownload(IDownloadItem downloadItem, string cookieHeader, out long downloadId)
         {
@@ -106,7 +105,8 @@ namespace Synovia.Core.BackgroundDownloader
                 }
                 else
                 {
-                    id = downloadItem.DownloadId;
+                    id = downloadId = downloadItem.DownloadId;
+                    started = true;
                 }
                 // Polling runs in the background so this method returns right after enqueueing.
                 taskFactory.StartNew(async () =>

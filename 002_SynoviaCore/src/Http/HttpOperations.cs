@@ -11,8 +11,8 @@ using Common.Logging;
 namespace Synovia.Core.Http
 {
     /// <summary>
-    /// HTTP over HttpClient. Transport errors and timeouts become HttpException; a cancelled
-    /// token ends the call with OperationCanceledException.
+    /// HTTP over HttpClient. Transport errors, timeouts and a cancelled token become
+    /// HttpException.
     /// </summary>
     public class HttpOperations : IHttpOperations
     {
@@ -161,8 +161,7 @@ namespace Synovia.Core.Http
                     return await read(response).ConfigureAwait(false);
                 }
             }
-            catch (Exception exception) when (!cancellationToken.IsCancellationRequested &&
-                                              (exception is HttpRequestException || exception is TaskCanceledException || exception is IOException))
+            catch (Exception exception) when (exception is HttpRequestException || exception is OperationCanceledException || exception is IOException)
             {
                 throw new HttpException($"{what} failed: {exception.Message}", exception);
             }
