@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -36,11 +35,7 @@ namespace Synovia.Core.Tests
             await Assert.ThrowsAsync<HttpException>(() => http.DownloadFileAsync(server.Url + "missing", CancellationToken.None, null, null, true));
             await Assert.ThrowsAsync<HttpException>(() => http.DownloadFileAsync(server.Url + "ok", new CancellationToken(true)));
 
-            var probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int closedPort = ((System.Net.IPEndPoint) probe.LocalEndpoint).Port;
-            probe.Stop();
-            await Assert.ThrowsAsync<HttpException>(() => http.DownloadStringAsync($"http://127.0.0.1:{closedPort}/"));
+            await Assert.ThrowsAsync<HttpException>(() => http.DownloadStringAsync($"http://127.0.0.1:{LocalHttpServer.FreePort()}/"));
         }
 
         [Fact]

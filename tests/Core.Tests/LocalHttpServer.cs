@@ -14,11 +14,7 @@ namespace Synovia.Core.Tests
 
         public LocalHttpServer(Action<HttpListenerContext> handler)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint) probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = $"http://127.0.0.1:{port}/";
+            Url = $"http://127.0.0.1:{FreePort()}/";
             listener.Prefixes.Add(Url);
             listener.Start();
             Task.Run(async () =>
@@ -41,6 +37,18 @@ namespace Synovia.Core.Tests
         }
 
         public string Url { get; }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint) probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public void Dispose()
         {

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -51,10 +49,7 @@ namespace Synovia.Core.Tests
             bool expired = false;
             auth0.RefreshTokenExpired += (s, e) => expired = true;
             var settings = app.Resolve<ISettingsStorage>();
-            var closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            settings.SetValue(SettingsKey.SignInUrl, $"http://127.0.0.1:{((IPEndPoint) closed.LocalEndpoint).Port}/auth");
-            closed.Stop();
+            settings.SetValue(SettingsKey.SignInUrl, $"http://127.0.0.1:{LocalHttpServer.FreePort()}/auth");
 
             var offline = new Auth0(settings, new CryptographyUtility(), app.Resolve<IRecoverPassword>(), loginUtility);
             offline.RefreshTokenExpired += (s, e) => expired = true;
