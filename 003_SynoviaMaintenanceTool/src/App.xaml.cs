@@ -64,6 +64,7 @@ namespace Synovia.MaintenanceTool
         private readonly NavigationPage navigationPage;
 
         private bool connection = false;
+        private Task navigationUpdate = Task.CompletedTask;
 
         private DateTimeToLocalizedTimeConverter DateTimeToLocalizedTimeConverter;
         private DateTimeToLocalizedDateConverter DateTimeToLocalizedDateConverter;
@@ -138,8 +139,9 @@ namespace Synovia.MaintenanceTool
         private void UpdateNavigation(object sender, EventArgs eventArgs)
         {
             // Several sources raise this handler (login, logout, language change, token expiry),
-            // and page stack changes are marshalled to the main thread.
-            MainThreadRunner.BeginInvokeOnMainThread(async () =>
+            // and page stack changes are marshalled to the main thread; navigationUpdate ends
+            // when the rebuild has run.
+            navigationUpdate = Device.InvokeOnMainThreadAsync(async () =>
             {
                 // Dispose all pages
                 foreach (var page in Navigation.NavigationStack)
@@ -448,13 +450,16 @@ namespace Synovia.MaintenanceTool
                             FirmwareUpdatePage firmwareUpdatePage = currentPage as FirmwareUpdatePage;
                             
                             // This rebuilds the whole stack, so the top page is captured above
-                            // beforehand.
-                            await Task.Run(() => { UpdateNavigation(null, EventArgs.Empty); });
+                            // beforehand; the rebuild is queued after this work and awaited.
+                            UpdateNavigation(null, EventArgs.Empty);
+                            await navigationUpdate;
 
                             // A firmware update that has left the Idle state is put back on top
-                            // after the reset, so the user returns to it instead of the main page.
+                            // after the reset, so the user returns to it instead of the main page;
+                            // the rebuild disposed it, so it is bound to its view model again.
                             if (firmwareUpdatePage != null && firmwareUpdatePage.ViewModel.State != FirmwareUpdateState.Idle)
                             {
+                                firmwareUpdatePage.BindingContext = firmwareUpdatePage.ViewModel;
                                 await Navigation.PushAsync(currentPage);
                             }
 

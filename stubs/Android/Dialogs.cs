@@ -63,7 +63,10 @@ namespace Android.App
 
         public Window Window { get; } = new Window();
 
-        public event EventHandler CancelEvent;
+        /// <summary>
+        /// Raised when a shown dialog is dismissed: by a button, by Dismiss or by a cancel.
+        /// </summary>
+        public event EventHandler DismissEvent;
 
         public event EventHandler ShowEvent;
 
@@ -89,11 +92,16 @@ namespace Android.App
 
         public void Dismiss()
         {
+            bool wasShowing;
             lock (Showing)
             {
-                Showing.Remove(this);
+                wasShowing = Showing.Remove(this);
             }
             IsShowing = false;
+            if (wasShowing)
+            {
+                DismissEvent?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         public void SetCancelable(bool cancelable)
@@ -243,10 +251,11 @@ namespace Android.Support.V7.App
                 return Add(d =>
                 {
                     var button = new Button(context) { Id = id, Text = text };
+                    // As on Android, the click handler runs first, then the dialog is dismissed.
                     button.Click = () =>
                     {
-                        d.Dismiss();
                         handler?.Invoke(d, new DialogClickEventArgs((int) type));
+                        d.Dismiss();
                     };
                     d.buttons[type] = button;
                 });

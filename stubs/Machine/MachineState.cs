@@ -35,6 +35,11 @@ namespace Machine
         /// </summary>
         public JObject Settings { get; set; } = new JObject();
 
+        /// <summary>
+        /// When set, a backup restore ends in an error once it has reached 100 percent.
+        /// </summary>
+        public bool RestoreFails { get; set; }
+
         public static MachineState Load(string path)
         {
             return JsonConvert.DeserializeObject<MachineState>(File.ReadAllText(path));

@@ -295,6 +295,10 @@ namespace Machine
                     }
                     if (restorePercent == 100 && pendingRestore != null)
                     {
+                        if (state.RestoreFails)
+                        {
+                            return BackupState(100, "ERROR: restore failed");
+                        }
                         pendingRestore.Remove("meta");
                         state.Settings = pendingRestore;
                         pendingRestore = null;

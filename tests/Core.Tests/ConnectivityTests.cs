@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Synovia.Core.Connectivity;
 using Synovia.Core.USB;
@@ -13,13 +14,21 @@ namespace Synovia.Core.Tests
         {
             using var app = new MachineConnection();
             var device = await app.FindMachineAsync();
+            var states = new List<ConnectionState>();
+            app.Connectivity.ConnectionStateChanged += (s, e) => states.Add(e.ConnectionState);
 
             Assert.True(await app.Connectivity.EstablishConnectionAsync(device));
 
+            Assert.Equal(new[] { ConnectionState.Connecting, ConnectionState.Connected }, states);
             Assert.Equal(ConnectionState.Connected, app.Connectivity.ConnectionState);
             Assert.Equal(ConnectionType.WifiDirect, app.Connectivity.ConnectionType);
             Assert.Equal(app.Machine.WebApi.Address, app.Resolve<IHostAddress>().HostAddress);
             Assert.Equal("1740512", app.Connectivity.SerialNumber);
+            Assert.True(app.Resolve<IConnectionState>().IsConnected());
+            // A USB event with no accessory attached leaves the WiFi Direct connection up.
+            app.Resolve<IUsbOperations>().InvokeUsbStateChanged();
+            await Task.Delay(3500);
+            Assert.Equal(ConnectionType.WifiDirect, app.Connectivity.ConnectionType);
             Assert.True(app.Resolve<IConnectionState>().IsConnected());
 
             app.Connectivity.ReleaseConnection();

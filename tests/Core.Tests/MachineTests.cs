@@ -118,6 +118,11 @@ namespace Synovia.Core.Tests
             backup.meta.machine = "Other welder";
             Assert.False(await app.Resolve<IBackupUploader>().UploadBackup(listener, backup));
             Assert.Equal(BackupState.Error, listener.Last);
+            // A restore that turns to an error after 100 percent ends as an error.
+            backup.meta.machine = "X8 MIG Welder";
+            app.Machine.State.RestoreFails = true;
+            Assert.False(await app.Resolve<IBackupUploader>().UploadBackup(listener, backup).WaitAsync(TimeSpan.FromSeconds(20)));
+            Assert.Equal(BackupState.Error, listener.Last);
         }
 
         [Fact]

@@ -124,11 +124,13 @@ namespace Synovia.Core.Tests
         [Fact]
         public async Task DownloaderFetchesLicenceZipAndPackage()
         {
-            byte[] zip = LicenseFiles.Zip(("pulse.kbf", FeatureLicence(Guid.NewGuid())));
+            byte[] zip = LicenseFiles.Zip(("pulse.kbf", FeatureLicence(Guid.NewGuid())), ("pulse2.kbf", FeatureLicence(Guid.NewGuid())));
+            bool cutShort = true;
             using var server = new LocalHttpServer(context =>
             {
                 byte[] body = context.Request.Url.AbsolutePath.Contains("licence") ? zip : new byte[] { 1, 2, 3 };
-                context.Response.OutputStream.Write(body);
+                // The first licence zip breaks off in its second entry.
+                context.Response.OutputStream.Write(body, 0, cutShort && body == zip ? zip.Length / 2 + 20 : body.Length);
             });
             var storage = container.Resolve<IFeatureStorage>();
             var item = new TestDownloadItem
@@ -140,6 +142,10 @@ namespace Synovia.Core.Tests
                 PackageDownloadPath = Path.Combine(storage.PackageDownloadPath, "1_pulse")
             };
 
+            Assert.False(await container.Resolve<IDownloader>().DownloadFeatureAsync(item, "session=1", CancellationToken.None));
+            Assert.Equal(DownloadState.Failed, item.DownloadState);
+            // A retry writes into the folders the failed attempt created.
+            cutShort = false;
             Assert.True(await container.Resolve<IDownloader>().DownloadFeatureAsync(item, "session=1", CancellationToken.None));
 
             Assert.Equal(DownloadState.Finished, item.DownloadState);

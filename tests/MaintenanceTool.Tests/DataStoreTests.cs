@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -6,6 +7,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Cloud;
+using Newtonsoft.Json;
 using Synovia.Core.Storage;
 using Synovia.MaintenanceTool.DataStore;
 using Xunit;
@@ -40,6 +42,42 @@ namespace Synovia.MaintenanceTool.Tests
             Assert.Equal("Improves arc ignition.", update.ReleaseNotes);
             Assert.Equal("1.13.0", update.DeviceUpdates.Single().SwVersion);
             Assert.Equal(7U, Assert.Single(phone.Resolve<IOrderStorage>().Orders.Items).Features.Single().FeatureId);
+        }
+
+        [Fact]
+        public async Task SavedOrderResumesAndIsSavedAgainDuringTheResume()
+        {
+            using var phone = new PhoneSession();
+            string cookie = await StoreSessionCookie(phone);
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.Add("Cookie", cookie);
+            var order = phone.Resolve<IDataStoreOrderParser>().ParseDataStoreOrder(
+                await client.GetStringAsync(phone.Phone.Cloud.DataStoreUrl + "/orders/1001_order.json"));
+            var firmwareStorage = phone.Resolve<IFirmwareStorage>();
+            var settings = phone.Resolve<ISettingsStorage>();
+            settings.SetValue(SettingsKey.SavedDownload, JsonConvert.SerializeObject(new DataStoreOrderDownloader.SavedOrderDescription
+            {
+                FeatureOrders = new List<DataStoreOrderDownloader.DownloadItem<FeatureOrderItem>>(),
+                FirmwareOrders = order.FirmwareOrders.Select(o => new DataStoreOrderDownloader.DownloadItem<FirmwareOrderItem>(o, firmwareStorage)).ToList(),
+                CookieHeader = cookie
+            }));
+            var downloader = phone.Resolve<IDataStoreOrderDownloader>();
+            string savedDuringResume = null;
+            downloader.OrderStateChanged += (s, e) =>
+            {
+                if (e.OrderState == OrderState.Downloading)
+                {
+                    downloader.SaveDownloadState();
+                    savedDuringResume = settings.GetValue(SettingsKey.SavedDownload, string.Empty);
+                }
+            };
+
+            await downloader.DownloadSavedOrderAsync();
+
+            Assert.Contains("Power source 1.13", savedDuringResume);
+            Assert.Contains(cookie, savedDuringResume);
+            Assert.Equal(OrderState.Finished, downloader.OrderState);
+            Assert.Single(firmwareStorage.Firmwares);
         }
 
         [Fact]

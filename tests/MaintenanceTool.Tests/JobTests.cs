@@ -87,6 +87,47 @@ namespace Synovia.MaintenanceTool.Tests
         }
 
         [Fact]
+        public async Task FailedFirmwareUpdateStaysOnTopWhenTheLinkDropsInSleep()
+        {
+            using var phone = new PhoneSession();
+            await phone.SignIn("user@example.com", "user-pass");
+            await phone.Connect();
+            await phone.DownloadOrder(Order1001);
+            phone.Phone.Machine.State.Devices.Single(d => d.Type == "PS").UpdateFails = true;
+            phone.Tap("<Firmware updates (1)>");
+            await phone.WaitFor("Power source 1.13");
+            phone.Do($"tap {phone.RowOf("Power source 1.13")}");
+            await phone.WaitFor("<UPDATE>");
+            phone.Tap("<UPDATE>");
+            await phone.WaitFor("UPDATE FAILED", 40);
+
+            // The link drops while the app sleeps: on resume the main page is rebuilt under the update.
+            phone.Do("sleep");
+            ((Android.Net.Wifi.WifiManager) Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService)).Disconnect();
+            phone.Do("resume");
+            await phone.WaitFor("Connection lost");
+            Assert.Contains("UPDATE FAILED: UPDATE OF 1.1 ENDED AS UPDATEFAILED", phone.Tap("<Close>"));
+            phone.Do("back");
+            Assert.Contains("<CONNECT>", await phone.WaitFor("<CONNECT>"));
+        }
+
+        [Fact]
+        public async Task FirmwareUpdateOpensWhenTheDeviceListingFails()
+        {
+            using var phone = new PhoneSession();
+            await phone.SignIn("user@example.com", "user-pass");
+            await phone.Connect();
+            await phone.DownloadOrder(Order1001);
+            phone.Phone.Machine.WebApi.Dispose();
+            phone.Tap("<Firmware updates (1)>");
+            await phone.WaitFor("Power source 1.13");
+            phone.Do($"tap {phone.RowOf("Power source 1.13")}");
+            string page = await phone.WaitFor("READY TO UPDATE");
+            Assert.Contains("READY TO UPDATE", page);
+            Assert.DoesNotContain("row:", page);
+        }
+
+        [Fact]
         public async Task FirmwareUpdateOfflineOverUsbAndDelete()
         {
             using var phone = new PhoneSession();

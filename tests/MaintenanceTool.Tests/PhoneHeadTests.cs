@@ -68,6 +68,21 @@ namespace Synovia.MaintenanceTool.Tests
         }
 
         [Fact]
+        public async Task DialogsClosedWithoutAButtonEndTheirWait()
+        {
+            var result = Task.Run(() => dialogService.DisplayDialog(new DialogSettings { Title = "Delete", PositiveButtonText = "Yes" }));
+            await ShownDialog();
+            dialogService.CloseDialog();
+            Assert.False((await result.WaitAsync(TimeSpan.FromSeconds(5))).Accepted);
+
+            dialogService.DisplaySpinnerDialog("Wait", "Working");
+            Assert.Equal("Wait", (await ShownDialog()).Title);
+            dialogService.CloseDialog();
+            await Task.Delay(100);
+            Assert.Null(Dialog.Current);
+        }
+
+        [Fact]
         public async Task CookieWebViewRendererPassesCookiesAndOrderLinks()
         {
             string authorization = null;

@@ -129,8 +129,8 @@ namespace Synovia.Core.BackgroundDownloader
         }
 
         /// <summary>
-        /// Polls once per second until DownloadManager reports Successful or Failed, then sets the
-        /// item's state. The loop has no other exit.
+        /// Polls once per second until DownloadManager reports Successful or Failed, or no longer
+        /// has the download, then sets the item's state. The loop has no other exit.
         /// </summary>
         private async Task ReportProgress(long downloadId, IDownloadItem downloadItem)
         {
@@ -141,30 +141,42 @@ namespace Synovia.Core.BackgroundDownloader
                 var query = new DownloadManager.Query();
                 query.SetFilterById(downloadId);
                 var cursor = DownloadManager.InvokeQuery(query);
-                cursor.MoveToFirst();
-                // GetInt reads the byte counts as 32-bit values.
-                var bytesDownloaded = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnBytesSoFar));
-                var bytesTotal = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnTotalSize));
-                var status = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnStatus));
-                var reason = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnReason));
+                try
+                {
+                    // A removed (cancelled) download has no row left: the item ends as Failed.
+                    if (!cursor.MoveToFirst())
+                    {
+                        Log.Debug(string.Format("Download with id {0} no longer exists", downloadId));
+                        downloadItem.DownloadState = DownloadState.Failed;
+                        break;
+                    }
+                    // GetInt reads the byte counts as 32-bit values.
+                    var bytesDownloaded = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnBytesSoFar));
+                    var bytesTotal = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnTotalSize));
+                    var status = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnStatus));
+                    var reason = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnReason));
 
-                Log.Debug(string.Format(
-                    "Download Id: {0}, status: {1}, reason: {2}, progress {3} / {4}", downloadId,
-                    (DownloadStatus) status, reason, bytesDownloaded, bytesTotal));
-                if ((DownloadStatus)status == DownloadStatus.Successful)
-                {
-                    Log.Debug(string.Format("Download with id {0} finished", downloadId));
-                    downloadItem.DownloadState = DownloadState.Finished;
-                    downloading = false;
+                    Log.Debug(string.Format(
+                        "Download Id: {0}, status: {1}, reason: {2}, progress {3} / {4}", downloadId,
+                        (DownloadStatus) status, reason, bytesDownloaded, bytesTotal));
+                    if ((DownloadStatus)status == DownloadStatus.Successful)
+                    {
+                        Log.Debug(string.Format("Download with id {0} finished", downloadId));
+                        downloadItem.DownloadState = DownloadState.Finished;
+                        downloading = false;
+                    }
+                    else if ((DownloadStatus) status == DownloadStatus.Failed)
+                    {
+                        Log.Debug(string.Format("Download with id {0} failed, reason: {1}", downloadId, reason));
+                        downloadItem.DownloadState = DownloadState.Failed;
+                        downloading = false;
+                    }
+                    ((IProgress<double>) downloadItem).Report(bytesDownloaded/(double) bytesTotal);
                 }
-                else if ((DownloadStatus) status == DownloadStatus.Failed)
+                finally
                 {
-                    Log.Debug(string.Format("Download with id {0} failed, reason: {1}", downloadId, reason));
-                    downloadItem.DownloadState = DownloadState.Failed;
-                    downloading = false;
+                    cursor.Close();
                 }
-                ((IProgress<double>) downloadItem).Report(bytesDownloaded/(double) bytesTotal);
-                cursor.Close();
             }
         }
 
@@ -178,10 +190,16 @@ namespace Synovia.Core.BackgroundDownloader
                 var query = new DownloadManager.Query();
                 query.SetFilterById(downloadId);
                 var cursor = DownloadManager.InvokeQuery(query);
-                cursor.MoveToFirst();
-                var status = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnStatus));
-                cursor.Close();
-                return (DownloadStatus) status == DownloadStatus.Successful;
+                try
+                {
+                    cursor.MoveToFirst();
+                    var status = cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnStatus));
+                    return (DownloadStatus) status == DownloadStatus.Successful;
+                }
+                finally
+                {
+                    cursor.Close();
+                }
             }
             catch (Exception ex)
             {

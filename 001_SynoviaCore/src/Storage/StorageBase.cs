@@ -248,8 +248,8 @@ namespace Synovia.Core.Storage
                     {
                         packages = ParsePackages(LicensePath, PackagePath);
                     }
+                    return packages;
                 }
-                return packages;
             }
         }
 

@@ -56,8 +56,8 @@ namespace Synovia.Core.USB
         public ushort ReceiverId { get; set; }
 
         /// <summary>
-        /// Counts live worker threads; open and close spin on it so old workers finish before new
-        /// state is created or the descriptor is closed.
+        /// Counts live worker threads (changed with Interlocked by both workers); open and close
+        /// spin on it so old workers finish before new state is created or close returns.
         /// </summary>
         private int runningThreads;
         private const int IoErrorDelay = 100;
@@ -212,7 +212,7 @@ namespace Synovia.Core.USB
 
                 // Waits for workers from a previous session to exit before replacing the queues
                 // they may still be touching.
-                while (runningThreads > 0)
+                while (Volatile.Read(ref runningThreads) > 0)
                 {
                     Thread.Yield();
                 }
@@ -253,17 +253,17 @@ namespace Synovia.Core.USB
                 // turns that into a false return.
                 ioCts.Cancel();
 
-                while (runningThreads > 0)
+                // Closed before waiting for the workers, so a reader blocked in Read on a device
+                // that never answers is released (its Read fails) and can see the cancellation.
+                parcelFileDescriptor?.Close();
+
+                while (Volatile.Read(ref runningThreads) > 0)
                 {
                     Thread.Yield();
                 }
                 ioCts.Dispose();
 
                 DeviceList.Clear();
-
-                // Closed only after both workers have stopped, so no read or write is left on a
-                // closed descriptor.
-                parcelFileDescriptor?.Close();
 
                 Log.Debug("Accessory closed");
 
@@ -282,17 +282,16 @@ namespace Synovia.Core.USB
 
         public void LogMessageStats()
         {
-            var total = messagesWritten + messagesRead;
-            // Percentage of writes without a parsed reply: 10 written and 8 read gives 100*2/18,
-            // about 11.1%.
-            var loss = total == 0 ? 0 : (100f * (messagesWritten - messagesRead)) / total;
+            // Percentage of writes without a parsed reply: 10 written and 8 read gives 100*2/10,
+            // 20%.
+            var loss = messagesWritten == 0 ? 0 : (100f * (messagesWritten - messagesRead)) / messagesWritten;
 
             Log.Debug($"Message stats: wrote: {messagesWritten} read: {messagesRead} loss: {loss:F1}%");
         }
 
         private void WriteMessages(object cts)
         {
-            runningThreads++;
+            Interlocked.Increment(ref runningThreads);
             messagesWritten = 0;
 
             var token = (CancellationToken)cts;
@@ -355,12 +354,12 @@ namespace Synovia.Core.USB
                 Log.Error("Error closing outputStream: " + e.Message);
             }
 
-            runningThreads--;
+            Interlocked.Decrement(ref runningThreads);
         }
 
         private void ReadMessages(object cts)
         {
-            runningThreads++;
+            Interlocked.Increment(ref runningThreads);
             messagesRead = 0;
 
             var token = (CancellationToken)cts;
@@ -451,7 +450,7 @@ namespace Synovia.Core.USB
                 Log.Error("Error closing inputStream: " + e.Message);
             }
 
-            runningThreads--;
+            Interlocked.Decrement(ref runningThreads);
         }
 
         /// <summary>

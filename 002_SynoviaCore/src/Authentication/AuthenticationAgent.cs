@@ -23,7 +23,7 @@ namespace Synovia.Core.Authentication
             authenticationInterface.AuthenticationResponseSent += OnAuthenticationResponseSent;
         }
 
-        private void OnAuthenticationChallengeReceived(object sender, AuthenticationChallengeReceivedEventArgs e)
+        private async void OnAuthenticationChallengeReceived(object sender, AuthenticationChallengeReceivedEventArgs e)
         {
             log.Debug("Authentication challenge received");
             var response = AuthenticationResponse.CreateResponse(e.Challenge);
@@ -34,13 +34,13 @@ namespace Synovia.Core.Authentication
             try
             {
                 log.Debug("Send authentication response..");
-                // The returned Task is not awaited here. A send failure is only logged, and the
-                // semaphore is not released on this path.
-                authenticationInterface.SendAuthenticationResponse(response);
+                await authenticationInterface.SendAuthenticationResponse(response);
             }
             catch (Exception)
             {
                 log.Error("Failed to send authentication response");
+                // Releases the waiting caller on a failed send too, so it does not wait for good.
+                e.Mutex.Release();
             }
         }
 

@@ -88,7 +88,7 @@ namespace Synovia.Core.Backup
         /// <summary>
         /// Polling has two phases. The first reports the machine's percentage every 100 ms until it
         /// reaches exactly 100, and then reports Ready. The second polls every 700 ms until the
-        /// state contains "FINISHED".
+        /// state contains "FINISHED". Both stop with an exception when "ERROR" is reported.
         /// </summary>
         private async Task GetRestoreStateTask(string url, IBackupProgressListener listener)
         {
@@ -116,6 +116,10 @@ namespace Synovia.Core.Backup
                 {
                     json = await GetStateFromMachine(url);
                     Log.Debug("Current state :" + json.Data.state);
+                    if (JsonConvert.SerializeObject(json).Contains("ERROR"))
+                    {
+                        throw new Exception("Error detected during state check! " + json.Result);
+                    }
                     await Task.Delay(700);
                 }
                 Log.Debug("Backup restore complete");

@@ -24,8 +24,8 @@ namespace Synovia.Core.Compression
                     var reader = ReaderFactory.Open(zipStream, new ReaderOptions { LeaveStreamOpen = true });
                     if (reader != null)
                     {
-                        // Set as soon as the archive opens, so a later exception still returns
-                        // false through the catch.
+                        // Set as soon as the archive opens; the catch sets it back, so a later
+                        // exception still returns false.
                         success = true;
                         while (reader.MoveToNextEntry())
                         {
@@ -50,6 +50,7 @@ namespace Synovia.Core.Compression
             catch (System.Exception ex)
             {
                 Log.Warn("Failed to extract file to " + folder.Path + ", error message: " + ex.Message);
+                success = false;
             }
 
             return success;

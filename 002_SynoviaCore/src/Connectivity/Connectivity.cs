@@ -75,6 +75,7 @@ namespace Synovia.Core.Connectivity
                 ConnectedDevice = newDevice;
             }
 
+            ConnectionState = ConnectionState.NotConnected;
             var success = await EstablishWifiDirectConnectionAsync(ConnectedDevice, false).ConfigureAwait(false);
             ConnectionState = success ? ConnectionState.Connected : ConnectionState.NotConnected;
             ConnectionType = success ? ConnectionType.WifiDirect : ConnectionType.NotConnected;
@@ -167,9 +168,14 @@ namespace Synovia.Core.Connectivity
 
         private void ReleaseUsbConnection()
         {
+            // Only a USB connection ends here; a WiFi Direct one stays up. The USB state changes
+            // last, so its event carries the new connection state.
+            if (ConnectionType == ConnectionType.Usb)
+            {
+                ConnectionState = ConnectionState.NotConnected;
+                ConnectionType = ConnectionType.NotConnected;
+            }
             UsbState = UsbState.Disconnected;
-            ConnectionState = ConnectionState.NotConnected;
-            ConnectionType = ConnectionType.NotConnected;
             usbOperations.CloseAccessory();
 
             Log.Debug("Closed USB connection successfully.");
@@ -274,8 +280,6 @@ namespace Synovia.Core.Connectivity
             var success = false;
 
             Log.Debug("Establishing Wifi connection");
-            // This sets NotConnected, which overrides the Connecting state the caller just set.
-            ConnectionState = ConnectionState.NotConnected;
 
             var connectionAttempt = 1;
 

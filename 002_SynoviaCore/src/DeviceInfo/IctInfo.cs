@@ -61,6 +61,11 @@ namespace Synovia.Core.DeviceInfo
                         Log.Warn($"Failed to read device info: {exception.Message}");
                     }
                 }
+                // A disconnect while the device info was read has already reset the version.
+                if (args.ConnectionState == ConnectionState.Connected && ((IConnectivity) sender).ConnectionState != ConnectionState.Connected)
+                {
+                    return;
+                }
                 // On disconnect the version is reset to null, and the event fires on both connect
                 // and disconnect.
                 IctVersion = version;

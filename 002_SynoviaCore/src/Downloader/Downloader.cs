@@ -88,12 +88,12 @@ namespace Synovia.Core.Downloader
         }
 
         /// <summary>
-        /// FailIfExists means a folder that already exists throws. The callers catch this and
-        /// report failure, so a second download to the same path fails.
+        /// OpenIfExists reuses a folder that an earlier attempt created, so a retry to the same
+        /// path writes its files again.
         /// </summary>
         private async Task<IFolder> CreateFolderAsync(string path)
         {
-            return await this.fileSystem.LocalStorage.CreateFolderAsync(path, CreationCollisionOption.FailIfExists).ConfigureAwait(false);
+            return await this.fileSystem.LocalStorage.CreateFolderAsync(path, CreationCollisionOption.OpenIfExists).ConfigureAwait(false);
         }
 
         public async Task<bool> DownloadFirmwareLicense(IDownloadItem downloadItem, string cookieHeader, CancellationToken cancellationToken)

@@ -51,36 +51,44 @@ namespace Synovia.Core.ErrorLog
 
         private void UpdateErrorDescriptions()
         {
-            var assembly = typeof(ErrorDesriptionProvider).GetTypeInfo().Assembly;
-            string language = "en";
-            //Errormessages must be present in english
-            try
+            // The lock spans reading the language and parsing, so the reload that runs last reads
+            // the current language.
+            lock (errorDescriptionsLock)
             {
-                // Any failure reading the language leaves "en". The resource name is built from
-                // this value, so a language with no embedded file only logs a warning.
-                language = string.IsNullOrEmpty(this.translationProvider?.CurrentLanguage.ToString())
-                    ? "en"
-                    : this.translationProvider?.CurrentLanguage.ToString();
-            }
-            catch (Exception)
-            {
-            }
-            Stream stream = assembly?.GetManifestResourceStream($"Synovia.Core.ErrorDescriptions.errordescriptions-{language}.wbf");
-            if (stream != null)
-            {       
-                ParseErrorDescriptions(stream);
-                this.ErrorDescriptionsUpdated?.Invoke(this, EventArgs.Empty);
-            }
-            else
-            {
-                Log.Warn("Could not open error descriptions file");
+                var assembly = typeof(ErrorDesriptionProvider).GetTypeInfo().Assembly;
+                string language = "en";
+                //Errormessages must be present in english
+                try
+                {
+                    // Any failure reading the language leaves "en". The resource name is built from
+                    // this value, so a language with no embedded file only logs a warning.
+                    language = string.IsNullOrEmpty(this.translationProvider?.CurrentLanguage.ToString())
+                        ? "en"
+                        : this.translationProvider?.CurrentLanguage.ToString();
+                }
+                catch (Exception)
+                {
+                }
+                Stream stream = assembly?.GetManifestResourceStream($"Synovia.Core.ErrorDescriptions.errordescriptions-{language}.wbf");
+                if (stream != null)
+                {       
+                    using (stream)
+                    {
+                        ParseErrorDescriptions(stream);
+                    }
+                    this.ErrorDescriptionsUpdated?.Invoke(this, EventArgs.Empty);
+                }
+                else
+                {
+                    Log.Warn("Could not open error descriptions file");
+                }
             }
         }
 
         private void OnLanguageChanged(object sender, EventArgs args)
         {
             // Each language change starts a full reload. Concurrent reloads are serialised by the
-            // lock in ParseErrorDescriptions.
+            // lock in UpdateErrorDescriptions.
             this.taskFactory.StartNew(() => this.UpdateErrorDescriptions());
         }
 

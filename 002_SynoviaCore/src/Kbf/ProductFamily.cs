@@ -19,11 +19,7 @@ namespace Synovia.Core.Kbf
         MastertigACDC          = 10,
         MastertigMls           = 11,
         MastertigMlsACDC       = 12,
-        /// <summary>
-        /// Two names here share one value. Converting that number back to a name yields only one of
-        /// them, so compare numbers rather than names.
-        /// </summary>
-        Hemi                   = 22,
+        Hemi                   = 13,
         Minarc                 = 14,
         Master                 = 15,
         MasterMls              = 16,

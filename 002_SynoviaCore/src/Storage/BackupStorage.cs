@@ -73,31 +73,50 @@ namespace Synovia.Core.Storage
 			var backup = new Backup(name, data.meta.date, data, majorVersion, powerSourceSize);
 
 			await backupsLock.WaitAsync();
-			backups.Add(backup);
-			// Saving inside the lock keeps the persisted list in the same order as the in-memory
-			// changes.
-			await SaveBackups().ConfigureAwait(false);
-			backupsLock.Release();
+			try
+			{
+				backups.Add(backup);
+				// Saving inside the lock keeps the persisted list in the same order as the in-memory
+				// changes.
+				await SaveBackups().ConfigureAwait(false);
+			}
+			finally
+			{
+				backupsLock.Release();
+			}
 
 			return backup;
 		}
 
 		public async Task<bool> RemoveBackupAsync(IBackup backup)
 		{
-			// Removal does not take backupsLock, unlike add and clear.
-			var didDelete = backups.Remove(backup);
+			await backupsLock.WaitAsync();
+			try
+			{
+				var didDelete = backups.Remove(backup);
 
-			await SaveBackups().ConfigureAwait(false);
+				await SaveBackups().ConfigureAwait(false);
 
-			return didDelete;
+				return didDelete;
+			}
+			finally
+			{
+				backupsLock.Release();
+			}
 		}
 
 		public async Task ClearBackups()
 		{
 			await backupsLock.WaitAsync();
-			backups.Clear();
-			await SaveBackups().ConfigureAwait(false);
-			backupsLock.Release();
+			try
+			{
+				backups.Clear();
+				await SaveBackups().ConfigureAwait(false);
+			}
+			finally
+			{
+				backupsLock.Release();
+			}
 		}
 
 		private async Task SaveBackups()

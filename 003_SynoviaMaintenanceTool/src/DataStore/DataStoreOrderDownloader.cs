@@ -115,7 +115,7 @@ namespace Synovia.MaintenanceTool.DataStore
 
         /// <summary>
         /// Resumes only firmwares; saved feature items are not downloaded again. Any exception is
-        /// logged and swallowed, leaving OrderState at whatever it last held.
+        /// logged and swallowed, and the order ends Failed.
         /// </summary>
         public async Task DownloadSavedOrderAsync()
         {
@@ -137,6 +137,9 @@ namespace Synovia.MaintenanceTool.DataStore
                     var firmwareDownloads = order.FirmwareOrders.ToList();
                     downloads.AddRange(firmwareDownloads);
                     savedFirmwareDownloads = firmwareDownloads;
+                    // The saved features and cookie go into a save taken during the resume too.
+                    savedFeatureDownloads = order.FeatureOrders;
+                    savedCookieHeader = order.CookieHeader;
 
                     OrderState = OrderState.Downloading;
                     var cookieHeader = order.CookieHeader;
@@ -164,6 +167,7 @@ namespace Synovia.MaintenanceTool.DataStore
             catch (Exception e)
             {
                 Log.Debug("While trying to download order an exception occured: " + e.Message + "\n" + e.StackTrace);
+                OrderState = OrderState.Failed;
             }
 
 

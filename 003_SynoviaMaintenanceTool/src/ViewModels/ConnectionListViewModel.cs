@@ -118,9 +118,15 @@ namespace Synovia.MaintenanceTool.ViewModels
                 ConnectionRequested = true;
                 taskFactory.StartNew(async () =>
                 {
-                    await connectivity.EstablishConnectionAsync(e.Device).RethrowExceptions().ConfigureAwait(false);
-                    // This line is reached only if the connect call completes without throwing.
-                    ConnectionRequested = false;
+                    try
+                    {
+                        await connectivity.EstablishConnectionAsync(e.Device).RethrowExceptions().ConfigureAwait(false);
+                    }
+                    finally
+                    {
+                        // Cleared when the connect call throws too, so a later tap connects again.
+                        ConnectionRequested = false;
+                    }
                 });
             }
         }

@@ -91,8 +91,8 @@ namespace Synovia.MaintenanceTool.ViewModels
         }
 
         /// <summary>
-        /// Completes once the UI collection has been replaced; an exception thrown in UpdateTask
-        /// leaves the returned task uncompleted.
+        /// Completes once the UI collection has been replaced, or once UpdateTask has thrown (the
+        /// exception is logged and the list stays cleared).
         /// </summary>
         public Task Update(IFirmwareUpdate firmwareUpdate)
         {
@@ -100,8 +100,14 @@ namespace Synovia.MaintenanceTool.ViewModels
 
             Task.Factory.StartNew(async () =>
             {
-                await UpdateTask(firmwareUpdate).RethrowExceptions().ConfigureAwait(false);
-                tcs.SetResult(true);
+                try
+                {
+                    await UpdateTask(firmwareUpdate).RethrowExceptions().ConfigureAwait(false);
+                }
+                finally
+                {
+                    tcs.SetResult(true);
+                }
             });
 
             return tcs.Task;

@@ -114,6 +114,7 @@ namespace Synovia.MaintenanceTool.ViewModels
             OnPropertyChanged(nameof(BackupsCommand));
             OnPropertyChanged(nameof(OrdersCommand));
             OnPropertyChanged(nameof(LicensesCommand));
+            OnPropertyChanged(nameof(ErrorLogCommand));
         }
 
         public bool ActiveErrors => ActiveErrorDevice != null;

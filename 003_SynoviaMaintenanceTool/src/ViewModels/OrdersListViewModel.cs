@@ -67,7 +67,7 @@ namespace Synovia.MaintenanceTool.ViewModels
             connectivity.ConnectionStateChanged += ConnectivityOnConnectionStateChanged;
             // A new order is stored before its features are moved into the storage, so the list is
             // rebuilt again once they are there.
-            featureStorage.Updated += (sender, args) => StartUpdateTask();
+            featureStorage.Updated += FeatureStorageOnUpdated;
             
             var ordersConnection = orderStorage.Orders.Connect()
                 .Subscribe(_ => StartUpdateTask());
@@ -89,6 +89,11 @@ namespace Synovia.MaintenanceTool.ViewModels
             {
                 StartUpdateTask();
             }
+        }
+
+        private void FeatureStorageOnUpdated(object sender, EventArgs args)
+        {
+            StartUpdateTask();
         }
 
         private void StartUpdateTask()
@@ -198,6 +203,8 @@ namespace Synovia.MaintenanceTool.ViewModels
         public void Dispose()
         {
             disposable.Dispose();
+            Connectivity.ConnectionStateChanged -= ConnectivityOnConnectionStateChanged;
+            FeatureStorage.Updated -= FeatureStorageOnUpdated;
         }
     }
 }

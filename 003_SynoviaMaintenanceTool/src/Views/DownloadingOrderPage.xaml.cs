@@ -46,9 +46,9 @@ namespace Synovia.MaintenanceTool.Views
 		protected override bool OnBackButtonPressed () {
 			//Disable backbutton while downloading
 			if (viewModel.OrderState != OrderState.Downloading) {
-				// Runs off the UI callback so the override can return at once; the pop still
+				// Queued on the UI thread so the override can return at once; the pop still
 				// happens on every state except Downloading.
-				Task.Factory.StartNew(async () => await viewModel.Navigation.PopAndDisposeModalAsync<DownloadingOrderPage>());
+				MainThreadRunner.BeginInvokeOnMainThread(async () => await viewModel.Navigation.PopAndDisposeModalAsync<DownloadingOrderPage>());
 			}
 
 			//Disables backbutton always on this page

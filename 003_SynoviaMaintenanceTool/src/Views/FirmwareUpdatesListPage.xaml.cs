@@ -50,8 +50,8 @@ namespace Synovia.MaintenanceTool.Views
         /// </summary>
         public void Dispose()
         {
-            // Only FirmwareUpdateList is unhooked here; DeviceList keeps its ItemSelected handler.
             FirmwareUpdateList.ItemSelected -= OnItemSelected;
+            DeviceList.ItemSelected -= DeviceListOnItemSelected;
             // Clearing BindingContext detaches the XAML bindings from the view model.
             BindingContext = null;
         }

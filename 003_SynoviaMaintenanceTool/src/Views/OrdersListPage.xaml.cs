@@ -42,7 +42,7 @@ namespace Synovia.MaintenanceTool.Views
 
         public IOrdersListViewModel ViewModel
         {
-            get { return (OrdersListViewModel)GetValue(ViewModelProperty); }
+            get { return (IOrdersListViewModel)GetValue(ViewModelProperty); }
             set { SetValue(ViewModelProperty, value); }
         }
 

@@ -39,6 +39,7 @@ namespace Synovia.MaintenanceTool.Dialogs
         public static readonly Typeface BoldFont = Typeface.CreateFromAsset(Xamarin.Forms.Forms.Context.Assets, "OpenSans-Bold.ttf");
         public static readonly Typeface NormalFont = Typeface.CreateFromAsset(Xamarin.Forms.Forms.Context.Assets, "OpenSans-Regular.ttf");
         private AlertDialog dialog;
+        private ProgressDialog spinnerDialog;
         #endregion
 
         #region Constructors
@@ -122,9 +123,12 @@ namespace Synovia.MaintenanceTool.Dialogs
             var accepted = false;
             var checkBoxValue = false;
             CheckBox checkBox = null;
+            AlertDialog shownDialog = null;
             var selectedEvent = new AutoResetEvent(false);
 
-            var onCanceled = new EventHandler((sender, args) =>
+            // Dismissal ends the wait too: a dialog shown over this one or CloseDialog dismisses it
+            // without a button.
+            var onDismissed = new EventHandler((sender, args) =>
             {
                 selectedEvent.Set();
             });
@@ -168,14 +172,15 @@ namespace Synovia.MaintenanceTool.Dialogs
 
                 ShowDialog(builder);
 
-                dialog.CancelEvent += onCanceled;
+                shownDialog = dialog;
+                shownDialog.DismissEvent += onDismissed;
                 SetMessageTypeface();
                 SetButtonTypefaces(settings.ButtonStyle);
             });
 
             selectedEvent.WaitOne();
 
-            dialog.CancelEvent -= onCanceled;
+            shownDialog.DismissEvent -= onDismissed;
 
             if (checkBox != null)
             {
@@ -230,6 +235,8 @@ namespace Synovia.MaintenanceTool.Dialogs
                 progressDialog.SetProgressStyle(ProgressDialogStyle.Spinner);
                 progressDialog.SetMessage(message);
                 progressDialog.SetCancelable(false);
+                // Kept so that CloseDialog, or the next dialog shown, dismisses it.
+                spinnerDialog = progressDialog;
                 progressDialog.Show();
             });
         }
@@ -304,9 +311,10 @@ namespace Synovia.MaintenanceTool.Dialogs
 
         public void DisplayFeatureInfoDialog(IFeatureViewModel feature)
         {
+            AlertDialog shownDialog = null;
             var closedEvent = new AutoResetEvent(false);
 
-            var onCanceled = new EventHandler((sender, args) =>
+            var onDismissed = new EventHandler((sender, args) =>
             {
                 closedEvent.Set();
             });
@@ -342,21 +350,23 @@ namespace Synovia.MaintenanceTool.Dialogs
 
                 ShowDialog(builder);
 
-                dialog.CancelEvent += onCanceled;
+                shownDialog = dialog;
+                shownDialog.DismissEvent += onDismissed;
 
                 SetButtonTypefaces(DialogButtonStyle.Bold);
             });
 
             closedEvent.WaitOne();
 
-            dialog.CancelEvent -= onCanceled;
+            shownDialog.DismissEvent -= onDismissed;
         }
 
         public UserAction DisplayBackupInfoDialog(BackupData backupData, string title, IConnectivity connectivity, string backupMajorVersion, int powerSourceSize, bool hasRestoreConflict)
         {
+            AlertDialog shownDialog = null;
             var closedEvent = new AutoResetEvent(false);
 
-            var onCanceled = new EventHandler((sender, args) =>
+            var onDismissed = new EventHandler((sender, args) =>
             {
                 closedEvent.Set();
             });
@@ -421,13 +431,14 @@ namespace Synovia.MaintenanceTool.Dialogs
                 }
 
                 dialog.SetCancelable(false);
-                dialog.CancelEvent += onCanceled;
+                shownDialog = dialog;
+                shownDialog.DismissEvent += onDismissed;
                 SetButtonTypefaces(DialogButtonStyle.Bold);
             });
 
             closedEvent.WaitOne();
 
-            dialog.CancelEvent -= onCanceled;
+            shownDialog.DismissEvent -= onDismissed;
 
             return userAction;
         }
@@ -605,6 +616,8 @@ namespace Synovia.MaintenanceTool.Dialogs
                 {
                     dialog.Dismiss();
                 }
+                spinnerDialog?.Dismiss();
+                spinnerDialog = null;
             });
         }
         #endregion

@@ -6,7 +6,8 @@ namespace PCLStorage
 {
     public enum CreationCollisionOption
     {
-        FailIfExists
+        FailIfExists,
+        OpenIfExists
     }
 
     public interface IFolder
