@@ -72,9 +72,7 @@ namespace Synovia.MaintenanceTool.Tests
             await phone.Connect();
             await phone.DownloadOrder(Order1001);
 
-            phone.Tap("<Firmware updates (1)>");
-            await phone.WaitFor("Power source 1.13");
-            phone.Do($"tap {phone.RowOf("Power source 1.13")}");
+            await phone.OpenUpdate("<Firmware updates (1)>", "Power source 1.13");
             string page = await phone.WaitFor("<UPDATE>");
             Assert.Contains("X8 Power Source 500 | S/N | PS-10021 | SW | 1.12.0 | ➔ | 1.13.0", page);
             phone.Tap("<UPDATE>");
@@ -94,9 +92,7 @@ namespace Synovia.MaintenanceTool.Tests
             await phone.Connect();
             await phone.DownloadOrder(Order1001);
             phone.Phone.Machine.State.Devices.Single(d => d.Type == "PS").UpdateFails = true;
-            phone.Tap("<Firmware updates (1)>");
-            await phone.WaitFor("Power source 1.13");
-            phone.Do($"tap {phone.RowOf("Power source 1.13")}");
+            await phone.OpenUpdate("<Firmware updates (1)>", "Power source 1.13");
             await phone.WaitFor("<UPDATE>");
             phone.Tap("<UPDATE>");
             await phone.WaitFor("UPDATE FAILED", 40);
@@ -119,9 +115,7 @@ namespace Synovia.MaintenanceTool.Tests
             await phone.Connect();
             await phone.DownloadOrder(Order1001);
             phone.Phone.Machine.WebApi.Dispose();
-            phone.Tap("<Firmware updates (1)>");
-            await phone.WaitFor("Power source 1.13");
-            phone.Do($"tap {phone.RowOf("Power source 1.13")}");
+            await phone.OpenUpdate("<Firmware updates (1)>", "Power source 1.13");
             string page = await phone.WaitFor("READY TO UPDATE");
             Assert.Contains("READY TO UPDATE", page);
             Assert.DoesNotContain("row:", page);
@@ -138,9 +132,7 @@ namespace Synovia.MaintenanceTool.Tests
             phone.Tap("<DISCONNECT>");
             await phone.WaitFor("<CONNECT>");
 
-            phone.Tap("<Firmware updates (2)>");
-            await phone.WaitFor("Wire feeder 2.0");
-            phone.Do($"tap {phone.RowOf("Wire feeder 2.0")}");
+            await phone.OpenUpdate("<Firmware updates (2)>", "Wire feeder 2.0");
             Assert.Contains("Wire feeder | SW | 2.0.0", await phone.WaitFor("INCLUDED UPDATES"));
             phone.Do("back");
             phone.Do($"tap {phone.RowOf("Power source 1.13") + 2}");

@@ -123,6 +123,16 @@ namespace Synovia.MaintenanceTool.Tests
             await WaitFor("<Firmware updates");
         }
 
+        /// <summary>
+        /// Opens the firmware update from the main page's list button.
+        /// </summary>
+        public async Task OpenUpdate(string listButton, string update)
+        {
+            Tap(listButton);
+            await WaitFor(update);
+            Do($"tap {RowOf(update)}");
+        }
+
         public void Dispose()
         {
             Phone.Dispose();
