@@ -171,7 +171,7 @@ namespace Synovia.Core.BackgroundDownloader
                         downloadItem.DownloadState = DownloadState.Failed;
                         downloading = false;
                     }
-                    ((IProgress<double>) downloadItem).Report(bytesDownloaded/(double) bytesTotal);
+                    downloadItem.Report(bytesDownloaded/(double) bytesTotal);
                 }
                 finally
                 {

@@ -1,5 +1,4 @@
 using Android.OS;
-using Java.Lang;
 
 namespace Synovia.Core.Storage
 {
@@ -37,7 +36,7 @@ namespace Synovia.Core.Storage
             {
                 // Passing null asks for the app's root external files folder; the Java File is
                 // converted to its path string.
-                return (string)(Object)contextProvider.Context.GetExternalFilesDir(null);
+                return (string)contextProvider.Context.GetExternalFilesDir(null);
             }
         }
     }

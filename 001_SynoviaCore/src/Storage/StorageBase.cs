@@ -164,8 +164,8 @@ namespace Synovia.Core.Storage
         private void MoveDirectory(string downloadPath, string destinationFolder)
         {
             // downloadPath is a directory path -> get last part (that essentially is the folder name)
-            var downloadedFiles = new DirectoryInfo(downloadPath).Name;
-            var destinationPath = Path.Combine(destinationFolder, downloadedFiles);
+            var folderName = new DirectoryInfo(downloadPath).Name;
+            var destinationPath = Path.Combine(destinationFolder, folderName);
 
             try
             {
