@@ -122,7 +122,7 @@ namespace Synovia.Core.DeviceInfo
             try
             {
                 // A missing "data" key gives an empty list rather than an error.
-                var data = ((JToken)JObject.Parse(response)).Value<JObject>("data");
+                var data = JObject.Parse(response).Value<JObject>("data");
                 if (data != null)
                     foreach (var i in data)
                     {
@@ -152,7 +152,7 @@ namespace Synovia.Core.DeviceInfo
             {
                 // The mode must be exactly "WIRELESS" (case-sensitive). A missing "data" value
                 // throws and falls back to false.
-                if (((JToken)JObject.Parse(response)).Value<string>("data").Equals("WIRELESS"))
+                if (JObject.Parse(response).Value<string>("data").Equals("WIRELESS"))
                 {
                     wirelessConnection = true;
                 }

@@ -22,7 +22,7 @@ namespace Synovia.Core.IoT
             {
                 lock (guidLock)
                 {
-                    if (!Guid.TryParse(settingsStorage.GetValue(SettingsKey.ApplicationGuid, (string) null), out Guid guid))
+                    if (!Guid.TryParse(settingsStorage.GetValue(SettingsKey.ApplicationGuid, null), out Guid guid))
                     {
                         guid = Guid.NewGuid();
                         settingsStorage.SetValue(SettingsKey.ApplicationGuid, guid.ToString());

@@ -112,7 +112,7 @@ namespace Synovia.Core.Login
             {
                 return idToken;
             }
-            string refreshToken = settingsStorage.GetValue(SettingsKey.RefreshToken, (string) null);
+            string refreshToken = settingsStorage.GetValue(SettingsKey.RefreshToken, null);
             var tokens = refreshToken == null ? null : await RequestTokensAsync(new JObject
             {
                 ["grant_type"] = "refresh_token", ["client_id"] = ClientId, ["refresh_token"] = cryptographyUtility.Decrypt(refreshToken)

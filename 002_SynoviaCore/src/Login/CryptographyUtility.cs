@@ -16,7 +16,7 @@ namespace Synovia.Core.Login
 
         public void SetUpEncryption(ISettingsStorage settingsStorage)
         {
-            string guid = settingsStorage.GetValue(SettingsKey.ApplicationGuid, (string) null);
+            string guid = settingsStorage.GetValue(SettingsKey.ApplicationGuid, null);
             if (guid == null)
             {
                 guid = Guid.NewGuid().ToString();

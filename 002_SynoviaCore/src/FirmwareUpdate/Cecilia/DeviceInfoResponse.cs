@@ -60,8 +60,7 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
         private WbfDeviceInfoFile GetDeviceInfoFile()
         {
             var stream = new MemoryStream(Data);
-            var file = new WbfDeviceInfoFile(stream);
-            return file;
+            return new WbfDeviceInfoFile(stream);
         }
     }
 }

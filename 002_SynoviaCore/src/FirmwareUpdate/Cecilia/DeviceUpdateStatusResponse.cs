@@ -72,59 +72,59 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
         {
             string message = "";
 
-            if ((GetStatusData() & (ushort) 0x0001) != 0)
+            if ((GetError() & Error.MESSAGE_CHECKSUM_WRONG) != 0)
             {
                 message += "0 Message checksum wrong. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0002) != 0)
+            if ((GetError() & Error.UPDATE_FILE_SIZE_TOO_LARGE) != 0)
             {
                 message += "1 Update file size too large. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0004) != 0)
+            if ((GetError() & Error.FLASH_ERASE_FAILED) != 0)
             {
                 message += "2 Flash erase failed. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0008) != 0)
+            if ((GetError() & Error.OFFSET_ERROR_ON_DATA_MESSAGE) != 0)
             {
                 message += "3 Offset error on data message. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0010) != 0)
+            if ((GetError() & Error.FLASH_WRITE_FAILED) != 0)
             {
                 message += "4 Flash write failed. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0020) != 0)
+            if ((GetError() & Error.UPDATE_SIZE_ERROR) != 0)
             {
                 message += "5 Update size error. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0040) != 0)
+            if ((GetError() & Error.UPDATE_CHECKSUM_ERROR) != 0)
             {
                 message += "6 Update checksum error. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0080) != 0)
+            if ((GetError() & Error.FLASH_WRITE_FAILED_INFO_BLOCK) != 0)
             {
                 message += "7 Flash write failed(info block). \n";
             }
-            if ((GetStatusData() & (ushort) 0x0100) != 0)
+            if ((GetError() & Error.ILLEGAL_MEMORY_DEFINED) != 0)
             {
                 message += "8 Illegal memory defined. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0200) != 0)
+            if ((GetError() & Error.CAN_START_FAILED) != 0)
             {
                 message += "9 CAN-start failed. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0400) != 0)
+            if ((GetError() & Error.CAN_ERASE_FAILED) != 0)
             {
                 message += "10 CAN-erase failed. \n";
             }
-            if ((GetStatusData() & (ushort) 0x0800) != 0)
+            if ((GetError() & Error.CAN_DATA_FAILED) != 0)
             {
                 message += "11 CAN-data failed. \n";
             }
-            if ((GetStatusData() & (ushort) 0x1000) != 0)
+            if ((GetError() & Error.CAN_WRITE_FAILED) != 0)
             {
                 message += "12 CAN-write failed. \n";
             }
-            if ((GetStatusData() & (ushort) 0x2000) != 0)
+            if ((GetError() & Error.CAN_END_FAILED) != 0)
             {
                 message += "13 CAN-end failed. \n";
             }
