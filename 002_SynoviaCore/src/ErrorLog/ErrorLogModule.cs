@@ -12,7 +12,7 @@ namespace Synovia.Core.ErrorLog
         {
             builder.RegisterType<ErrorLogProvider>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<ErrorLogParser>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<ErrorDesriptionProvider>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<ErrorDescriptionProvider>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<ActiveErrorMonitor>().AsImplementedInterfaces().SingleInstance();
         }
     }

@@ -15,7 +15,7 @@ namespace Synovia.MaintenanceTool.ViewModels
     public class ErrorLogViewModel : BaseViewModel, IErrorLogViewModel
     {
         private readonly IErrorLogProvider errorLogProvider;
-        private readonly IErrorDesriptionProvider descriptionProvider;
+        private readonly IErrorDescriptionProvider descriptionProvider;
         private readonly IActiveErrorMonitor activeErrorMonitor;
         private readonly IDeviceListViewModel deviceListViewModel;
         private readonly IDialogService dialogService;
@@ -23,7 +23,7 @@ namespace Synovia.MaintenanceTool.ViewModels
         private readonly ITaskFactory taskFactory;
         private IDeviceViewModel activeErrorDevice;
 
-        public ErrorLogViewModel(IErrorLogProvider errorLogProvider, IErrorDesriptionProvider descriptionProvider,
+        public ErrorLogViewModel(IErrorLogProvider errorLogProvider, IErrorDescriptionProvider descriptionProvider,
             IActiveErrorMonitor activeErrorMonitor, IDeviceListViewModel deviceListViewModel, IDialogService dialogService,
             ITranslationProvider translationProvider, ITaskFactory taskFactory)
         {

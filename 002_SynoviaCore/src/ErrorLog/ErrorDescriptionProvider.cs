@@ -15,7 +15,7 @@ namespace Synovia.Core.ErrorLog
     /// them keyed by error number. Lookups return null until a load finishes or when no valid
     /// description exists.
     /// </summary>
-    public class ErrorDesriptionProvider : IErrorDesriptionProvider
+    public class ErrorDescriptionProvider : IErrorDescriptionProvider
     {
         private readonly IWbfParser wbfParser;
         private readonly ITranslationProvider translationProvider;
@@ -24,7 +24,7 @@ namespace Synovia.Core.ErrorLog
         private readonly object errorDescriptionsLock = new object();
         public event EventHandler<EventArgs> ErrorDescriptionsUpdated;
 
-        private static readonly ILog Log = LogManager.GetLogger<ErrorDesriptionProvider>();
+        private static readonly ILog Log = LogManager.GetLogger<ErrorDescriptionProvider>();
 
         /// <summary>
         /// Record identifiers inside one error's nested record list. All four must be present, or
@@ -38,7 +38,7 @@ namespace Synovia.Core.ErrorLog
             Repair = 1028
         }
 
-        public ErrorDesriptionProvider(IWbfParser wbfParser, ITaskFactory taskFactory, ITranslationProvider translationProvider)
+        public ErrorDescriptionProvider(IWbfParser wbfParser, ITaskFactory taskFactory, ITranslationProvider translationProvider)
         {
             this.wbfParser = wbfParser;
             this.translationProvider = translationProvider;
@@ -55,7 +55,7 @@ namespace Synovia.Core.ErrorLog
             // the current language.
             lock (errorDescriptionsLock)
             {
-                var assembly = typeof(ErrorDesriptionProvider).GetTypeInfo().Assembly;
+                var assembly = typeof(ErrorDescriptionProvider).GetTypeInfo().Assembly;
                 string language = "en";
                 //Errormessages must be present in english
                 try
@@ -128,7 +128,7 @@ namespace Synovia.Core.ErrorLog
                             // Assumes the header record for this error came earlier in the file. A
                             // missing header throws KeyNotFoundException, which this catch does
                             // not handle.
-                            errorDescriptions[errorId] = CreateErrorDesription(errorHeaders[errorId], descriptionRecords);
+                            errorDescriptions[errorId] = CreateErrorDescription(errorHeaders[errorId], descriptionRecords);
                         }
                         catch (WbfException exception)
                         {
@@ -139,7 +139,7 @@ namespace Synovia.Core.ErrorLog
             }
         }
 
-        private ErrorDescription CreateErrorDesription(string header, IList<WbfRecord> records)
+        private ErrorDescription CreateErrorDescription(string header, IList<WbfRecord> records)
         {
             ErrorDescription description = null;
 

@@ -6,7 +6,7 @@ namespace Synovia.Core.ErrorLog
     /// Looks up error texts by number. ErrorDescriptionsUpdated is raised when the descriptions
     /// change.
     /// </summary>
-    public interface IErrorDesriptionProvider
+    public interface IErrorDescriptionProvider
     {
         ErrorDescription GetErrorDescription(int errorId);
 
