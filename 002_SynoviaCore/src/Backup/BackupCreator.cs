@@ -85,7 +85,7 @@ namespace Synovia.Core.Backup
         {
             try
             {
-                var data = JsonConvert.DeserializeObject<JSONdata>(await httpOperations.DownloadStringAsync(url + Start, CancellationToken.None));
+                var data = JsonConvert.DeserializeObject<JsonData>(await httpOperations.DownloadStringAsync(url + Start, CancellationToken.None));
 
                 // The exact result text is required. A null Result throws a
                 // NullReferenceException, which is also reported as a failure.
@@ -104,14 +104,14 @@ namespace Synovia.Core.Backup
         private async Task WaitBackupStateReady(string url, IBackupProgressListener listener)
         {
             try {
-                JSONdata jData;
+                JsonData jData;
                 // There is no overall limit: this polls until percent reaches 100. Each request
                 // times out after 5 s and ends the backup with an error.
                 do
                 {
                     CancellationTokenSource source = new CancellationTokenSource(TimeSpan.FromSeconds(5));
                     CancellationToken token = source.Token;
-                    jData = JsonConvert.DeserializeObject<JSONdata>(await httpOperations.DownloadStringAsync(url + State , token));
+                    jData = JsonConvert.DeserializeObject<JsonData>(await httpOperations.DownloadStringAsync(url + State , token));
                     Log.Debug("Current progress: " + jData.Data.percent);
                     // Sent back-to-back with no delay between polls.
                     listener.Report(BackupState.InProgress , jData.Data.percent);
@@ -127,7 +127,7 @@ namespace Synovia.Core.Backup
             
         }
 
-        private class JSONdata
+        private class JsonData
         {
             public Data Data { get; set; }
             public string Result { get; set; }

@@ -70,12 +70,12 @@ namespace Synovia.Core.Backup
             {
                 Log.Debug("Attempting upload of JSON.");
                 var data = JsonConvert.SerializeObject(backupData);
-                var downloadResult = await httpOperations.UploadBackupAsync(url + Restore, data, CancellationToken.None);
+                var uploadResult = await httpOperations.UploadBackupAsync(url + Restore, data, CancellationToken.None);
                 // The machine reports failure in the response body, so any text containing "ERROR"
                 // is treated as a failed upload.
-                if (downloadResult.Contains("ERROR"))
+                if (uploadResult.Contains("ERROR"))
                 {
-                    throw new HttpException("Machine encountered an error: " + downloadResult);
+                    throw new HttpException("Machine encountered an error: " + uploadResult);
                 }
             }
             catch (Exception e)

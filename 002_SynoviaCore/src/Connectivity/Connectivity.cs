@@ -52,7 +52,7 @@ namespace Synovia.Core.Connectivity
         private void WifiDirectConnectionOnConnectionStateChanged(object sender, EventArgs args)
         {
             // wifi connection was lost
-            if (connectionState == ConnectionState.Connected && wifiDirectConnection.ConnectionState == 0)
+            if (connectionState == ConnectionState.Connected && wifiDirectConnection.ConnectionState == WifiDirectConnectionState.NotConnected)
             {
                 ConnectionState = ConnectionState.NotConnected;
                 ConnectionLost?.Invoke(this, EventArgs.Empty);

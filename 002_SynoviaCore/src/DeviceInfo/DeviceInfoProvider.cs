@@ -72,12 +72,12 @@ namespace Synovia.Core.DeviceInfo
                     // request each. Every other device type is set to wired.
                     if (device.DeviceType == HemiDeviceType.SetupPanel)
                     {
-                        var response2 = await httpOperations.DownloadStringAsync(ConnectionModeUrl + device.Id,
+                        var connectionModeResponse = await httpOperations.DownloadStringAsync(ConnectionModeUrl + device.Id,
                                                                                   CancellationToken.None)
                                                             .ConfigureAwait(false);
                         // The parser returns false when the reply can't be parsed, so a panel that
                         // doesn't support the query counts as wired and the listing doesn't fail.
-                        device.WirelessConnection = parser.ParseConnectionMode(response2);
+                        device.WirelessConnection = parser.ParseConnectionMode(connectionModeResponse);
                     }
                     else
                     {
