@@ -15,7 +15,7 @@ namespace Synovia.Core.DeviceInfo
 
         public Version IctVersion { get; private set; }
         public event EventHandler<EventArgs> IctVersionChanged;
-        private static readonly ILog Log = LogManager.GetLogger<IIctInfo>();
+        private static readonly ILog Log = LogManager.GetLogger<IctInfo>();
 
         public IctInfo(IDeviceInfoProvider deviceInfoProvider, IConnectivity connectivity)
         {

@@ -19,7 +19,7 @@ namespace Synovia.Core.ErrorLog
     /// </summary>
     public class ActiveErrorMonitor : IActiveErrorMonitor
     {
-        private static readonly ILog Log = LogManager.GetLogger<ErrorLogProvider>();
+        private static readonly ILog Log = LogManager.GetLogger<ActiveErrorMonitor>();
         private static readonly TimeSpan ActiveErrorsPollInterval = TimeSpan.FromSeconds(5);
 
         public event EventHandler<EventArgs> ActiveErrorsChanged;

@@ -84,7 +84,7 @@ namespace Synovia.Core.Features
         {
             // Without a connected WiFi Direct link this returns an empty list instead of
             // failing.
-            IEnumerable<IInstalledFeature> licenseNames = new IInstalledFeature[0];
+            IEnumerable<IInstalledFeature> installedFeatures = new IInstalledFeature[0];
 
             if (connectivity.ConnectionState == ConnectionState.Connected &&
                 connectivity.ConnectionType == ConnectionType.WifiDirect)
@@ -92,7 +92,7 @@ namespace Synovia.Core.Features
                 try
                 {
                     string installedFeaturesResponse = await httpOperations.DownloadStringAsync(FeatureUploadUrl).ConfigureAwait(false);
-                    licenseNames = responseParser.ParseInstalledFeatures(installedFeaturesResponse);
+                    installedFeatures = responseParser.ParseInstalledFeatures(installedFeaturesResponse);
                 }
                 catch (HttpException e)
                 {
@@ -100,7 +100,7 @@ namespace Synovia.Core.Features
                 }
             }
 
-            return licenseNames;
+            return installedFeatures;
         }
 
         /// <summary>

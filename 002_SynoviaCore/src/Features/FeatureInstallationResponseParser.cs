@@ -238,7 +238,7 @@ namespace Synovia.Core.Features
         /// One unreadable function name is logged and skipped so the rest of the listing still
         /// loads.
         /// </summary>
-        private static void ParseFunctions(JArray json, ICollection<Function> licenseNames)
+        private static void ParseFunctions(JArray json, ICollection<Function> functions)
         {
             if (json != null)
             {
@@ -250,7 +250,7 @@ namespace Synovia.Core.Features
                         // yields its JSON text, which will not match the map and is then skipped.
                         var name = function.ToString();
                         var id = GetFunctionId(name);
-                        licenseNames.Add(new Function(id, name));
+                        functions.Add(new Function(id, name));
                         Log.Debug($"Found function {name}, id: {id}");
                     }
                     catch (ArgumentException)
@@ -296,7 +296,7 @@ namespace Synovia.Core.Features
         /// Unlike functions, a bad curve id aborts the whole listing: the ArgumentException thrown
         /// here is not one of the two exceptions caught in ParseInstalledFeatures.
         /// </summary>
-        private static void ParseCurves(JArray json, ICollection<Curve> licenseNames)
+        private static void ParseCurves(JArray json, ICollection<Curve> curves)
         {
             if (json != null)
             {
@@ -316,7 +316,7 @@ namespace Synovia.Core.Features
                         if (uint.TryParse(idString, NumberStyles.HexNumber, CultureInfo.InvariantCulture,
                             out id))
                         {
-                            licenseNames.Add(new Curve(id, name));
+                            curves.Add(new Curve(id, name));
                         }
                         else
                         {

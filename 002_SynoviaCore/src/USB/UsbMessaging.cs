@@ -44,7 +44,7 @@ namespace Synovia.Core.USB
           {
                // Unlike the other requests, this one is built with fixed receiver and sender
                // values instead of ReceiverId and Sender.
-               var systemInfo = new SystemInfoRequest(0x109, 0x105);
+               var systemInfo = new SystemInfoRequest((ushort) DeviceId.HemiRf, Sender);
                WriteRequest<SystemInfoRequest>(systemInfo.GetAsByteArray());
           }
 

@@ -30,15 +30,15 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
 
                 // Eleven header bytes plus the two-byte message CRC make 13 bytes, which is the
                 // size of a frame with no data.
-                if (byteData.Length < 13)
+                if (byteData.Length < (int) MessageLength.MinLength)
                 {
                     throw new Exception("CeciliaMessage too short");
                 }
 
                 byte startByte = byteData[0];
-                if (startByte != 0xC0)
+                if (startByte != (byte) CeciliaMessageHeader.MessageStart)
                 {
-                    Log.Debug($"Parse read start byte '{startByte}' should be '{(byte) 0xC0}'");
+                    Log.Debug($"Parse read start byte '{startByte}' should be '{(byte) CeciliaMessageHeader.MessageStart}'");
                     throw new Exception("CeciliaMessage has wrong start byte");
                 }
 
@@ -155,13 +155,13 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
         /// </summary>
         public static CeciliaMessage TryParseMessage(byte[] byteData)
         {
-            if (byteData == null || byteData.Length < 13)
+            if (byteData == null || byteData.Length < (int) MessageLength.MinLength)
             {
                 return null;
             }
 
             byte startByte = byteData[0];
-            if (startByte != 0xC0)
+            if (startByte != (byte) CeciliaMessageHeader.MessageStart)
             {
                 return null;
             }
