@@ -47,12 +47,12 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
         /// Payload layout: device id at bytes 0-1, update type at 2-3, data size at 4-11, checksum
         /// at 12-15. The getters read these fixed offsets.
         /// </summary>
-        public DeviceUpdateStartRequest(ushort receiver, ushort sender, ushort deviceID, ushort UpdateType,
+        public DeviceUpdateStartRequest(ushort receiver, ushort sender, ushort deviceId, ushort updateType,
             ulong updateDataSize, uint updateCheckSum) : base(
             receiver, sender, (ushort) Commands.DeviceUpdateStartRequest,
             Combine(
-                UIntToBytes(deviceID),
-                UIntToBytes(UpdateType),
+                UIntToBytes(deviceId),
+                UIntToBytes(updateType),
                 UIntToBytes(updateDataSize),
                 UIntToBytes(updateCheckSum)
             )

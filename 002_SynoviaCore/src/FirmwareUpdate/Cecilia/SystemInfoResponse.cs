@@ -20,15 +20,15 @@ namespace Synovia.Core.FirmwareUpdate.Cecilia
         /// The payload is a two-byte device count followed by two bytes per id. Ids 5 and 7 give a
         /// six-byte payload with count 2.
         /// </summary>
-        public SystemInfoResponse(ushort receiver, ushort sender, ushort[] deviceID) : base(
+        public SystemInfoResponse(ushort receiver, ushort sender, ushort[] deviceIds) : base(
             receiver, sender, (ushort) Commands.SystemInfoResponse, new byte[0])
         {
-            byte[] Devices = new byte[0];
-            foreach (var value in deviceID)
+            byte[] devices = new byte[0];
+            foreach (var value in deviceIds)
             {
-                Devices = Combine(Devices, UIntToBytes(value));
+                devices = Combine(devices, UIntToBytes(value));
             }
-            Data = Combine(UIntToBytes((ushort) deviceID.Length), Devices);
+            Data = Combine(UIntToBytes((ushort) deviceIds.Length), devices);
         }
 
         public SystemInfoResponse(ushort receiver, ushort sender, byte[] dataBytes) : base(
