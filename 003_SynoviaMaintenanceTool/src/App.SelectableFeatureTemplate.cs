@@ -6,7 +6,7 @@ namespace Synovia.MaintenanceTool
 {
 	public partial class App : Application
 	{
-		private ViewCell CreateConnectorItemCell()
+		private ViewCell CreateSelectableFeatureCell()
 		{
 			var installableBackground = new ShapeView
 			{

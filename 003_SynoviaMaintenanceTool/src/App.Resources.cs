@@ -318,7 +318,7 @@ namespace Synovia.MaintenanceTool
             };
             resources.Add("SymbolSubheaderStyle", symbolSubheaderStyle);
 
-            var symbolButtonTemplate = new ControlTemplate(new j().LoadDataTemplate);
+            var symbolButtonTemplate = new ControlTemplate(new SymbolButtonTemplate().LoadDataTemplate);
             resources.Add("SymbolButtonTemplate", symbolButtonTemplate);
 
             resources.Add(new Style(typeof(Controls.SymbolButton))
@@ -350,7 +350,7 @@ namespace Synovia.MaintenanceTool
             };
             resources.Add("InactiveDescriptionTextStyle", inactiveDescriptionTextStyle);
 
-            resources.Add("SelectableFeatureTemplate", new DataTemplate(CreateConnectorItemCell));
+            resources.Add("SelectableFeatureTemplate", new DataTemplate(CreateSelectableFeatureCell));
         }
     }
 }

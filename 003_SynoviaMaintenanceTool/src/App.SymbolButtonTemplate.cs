@@ -4,7 +4,7 @@ namespace Synovia.MaintenanceTool
 {
     public partial class App : Application, IContainerResolver
     {
-        private sealed partial class j
+        private sealed partial class SymbolButtonTemplate
         {
             internal object LoadDataTemplate()
             {
@@ -44,9 +44,9 @@ namespace Synovia.MaintenanceTool
                         }
                     },
                     ColumnDefinitions = {
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")},
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*")},
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")}
+                        new ColumnDefinition { Width = GridLength.Auto },
+                        new ColumnDefinition { Width = GridLength.Star },
+                        new ColumnDefinition { Width = GridLength.Auto }
                     }
                 };
 
