@@ -94,7 +94,7 @@ namespace Synovia.MaintenanceTool
             wifiDirectConnection = Container.Resolve<IWifiDirectConnection>();
             var loggingManager = Container.Resolve<ILoggingManager>();
 
-            Container.Resolve<ILoginViewModel>().LoginSuccessful += OnLoginSuccesful;
+            Container.Resolve<ILoginViewModel>().LoginSuccessful += OnLoginSuccessful;
 
             navigationPage.PushAsync(UsagePrivilege ? CreateMainPage() : new LoginPage(Container.Resolve<ILoginViewModel>()));
             masterDetailPage = CreateMasterDetailPage(navigationPage);
@@ -182,7 +182,7 @@ namespace Synovia.MaintenanceTool
         /// Guest users never start reporting. The navigation rebuild swaps the login page for the
         /// main page.
         /// </summary>
-        private void OnLoginSuccesful(object sender, EventArgs args)
+        private void OnLoginSuccessful(object sender, EventArgs args)
         {
             if (!GuestPrivilege)
             {

@@ -22,7 +22,7 @@ namespace Synovia.MaintenanceTool.Localization
         public TranslationProvider(ISettingsStorage settingsStorage)
         {
             this.settingsStorage = settingsStorage;
-            var saved = settingsStorage.GetValue(SettingsKey.Language, (string) null);
+            var saved = settingsStorage.GetValue(SettingsKey.Language, null);
             currentLanguage = saved != null ? new CultureInfo(saved) : Neutral(CultureInfo.CurrentUICulture);
             if (!Languages.Any(l => l.Name == currentLanguage.Name))
             {

@@ -190,7 +190,7 @@ namespace Synovia.MaintenanceTool.ViewModels
         {
             return feature.Curves.Any() || feature.TimeCurves.Any() || feature.Functions.Any() || feature.TimeFunctions.Any()
                 ? new InstalledFeatureViewModel(feature, dialogService, taskFactory, 1)
-                : (ILicenseViewModel) new InstalledLicenseViewModel(feature.FeatureName);
+                : new InstalledLicenseViewModel(feature.FeatureName);
         }
     }
 }

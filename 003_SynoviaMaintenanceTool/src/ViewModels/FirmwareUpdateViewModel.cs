@@ -144,7 +144,7 @@ namespace Synovia.MaintenanceTool.ViewModels
         private void StartUpdate()
         {
             firmwareUpdateService.SetFirmwareUpdater(connectivity.ConnectionType == ConnectionType.Usb
-                ? (IFirmwareUpdater) ceciliaFirmwareUpdater
+                ? ceciliaFirmwareUpdater
                 : x8FirmwareUpdater);
             firmwareUpdateService.StartFirmwareUpdate(firmwareUpdate, this,
                 Devices.Where(device => device.Selected).Select(device => device.Id).ToList());

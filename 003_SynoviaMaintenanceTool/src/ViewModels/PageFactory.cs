@@ -16,7 +16,7 @@ namespace Synovia.MaintenanceTool.ViewModels
                 return (Page) Activator.CreateInstance(typeof(TPage), viewModel);
             }
 
-            return (Page) Activator.CreateInstance<TPage>();
+            return Activator.CreateInstance<TPage>();
         }
     }
 }

@@ -20,20 +20,20 @@ namespace Synovia.MaintenanceTool.ViewModels
         public string DataStoreAddress
         {
             get => dataStoreViewModel.DataStoreBaseUrl;
-            // Raised on every set, even when the new address gives the same NigthlyBuildsUsed.
+            // Raised on every set, even when the new address gives the same NightlyBuildsUsed.
             set
             {
                 dataStoreViewModel.DataStoreBaseUrl = value;
-                NigthlyBuildsUsedChanged?.Invoke(this, EventArgs.Empty);
+                NightlyBuildsUsedChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
         public IList<string> DataStoreOptions => new List<string> { DataStoreUrl, WidecTestUrl, NightlyBuildsUrl };
 
-        public event EventHandler<EventArgs> NigthlyBuildsUsedChanged;
+        public event EventHandler<EventArgs> NightlyBuildsUsedChanged;
         /// <summary>
         /// True only for an exact string match with the nightly URL, trailing slash included.
         /// </summary>
-        public bool NigthlyBuildsUsed => DataStoreAddress == NightlyBuildsUrl;
+        public bool NightlyBuildsUsed => DataStoreAddress == NightlyBuildsUrl;
     }
 }
