@@ -79,10 +79,10 @@ namespace Synovia.MaintenanceTool.ViewModels
             // Reuses the sequence when it is already a list, so the four id queries below do not
             // enumerate the source again.
             var list = installedFeatures as IList<IInstalledFeature> ?? installedFeatures.ToList();
-            var installedCurveIds = list.SelectMany(x => x.Curves, (features, curve) => curve.Id);
-            var installedTimeCurveIds = list.SelectMany(x => x.TimeCurves, (features, curve) => curve.Id);
-            var installedFunctionIds = list.SelectMany(x => x.Functions, (features, function) => function.Id);
-            var installedTimeFunctionIds = list.SelectMany(x => x.TimeFunctions, (features, function) => function.Id);
+            var installedCurveIds = list.SelectMany(x => x.Curves, (feature, curve) => curve.Id);
+            var installedTimeCurveIds = list.SelectMany(x => x.TimeCurves, (feature, curve) => curve.Id);
+            var installedFunctionIds = list.SelectMany(x => x.Functions, (feature, function) => function.Id);
+            var installedTimeFunctionIds = list.SelectMany(x => x.TimeFunctions, (feature, function) => function.Id);
 
             // The feature counts as missing if any one of its curve, time curve, function or time
             // function ids is absent from every installed feature; a feature with no ids at all is

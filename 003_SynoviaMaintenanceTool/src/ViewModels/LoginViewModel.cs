@@ -202,8 +202,7 @@ namespace Synovia.MaintenanceTool.ViewModels
 
         private void RequestNewPassword()
         {
-            var username = Username;
-            auth0.Recover(username);
+            auth0.Recover(Username);
         }
 
         private void NavigateToContact()

@@ -89,7 +89,7 @@ namespace Synovia.MaintenanceTool.ViewModels
 		/// enabled only when connected over WiFi Direct, the link the machine's licence API is on.
 		/// </summary>
 		private ICommand DeleteAllLicensesCommand => new Command(DeleteAllLicenses,
-				() => (connectivity.ConnectionState == ConnectionState.Connected) & (connectivity.ConnectionType == ConnectionType.WifiDirect));
+				() => (connectivity.ConnectionState == ConnectionState.Connected) && (connectivity.ConnectionType == ConnectionType.WifiDirect));
 		private ICommand ResetWifiCommand => new Command(ResetWifi);
 		private ICommand ResetPrivilegeCommand => new Command(ResetPrivilege);
 
