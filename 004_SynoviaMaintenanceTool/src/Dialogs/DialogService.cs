@@ -101,16 +101,16 @@ namespace Synovia.MaintenanceTool.Dialogs
                     ready.Release();
                 });
 
-                var d = builder.Show();
+                var textInputDialog = builder.Show();
 
-                var ok = d.GetButton((int)DialogButtonType.Positive);
+                var ok = textInputDialog.GetButton((int)DialogButtonType.Positive);
                 ok.Enabled = false;
                 ok.SetTextColor(Android.Graphics.Color.Gray);
 
                 editText.TextChanged += (sender, e) => { ok.Enabled = editText.Length() > 0; };
                 editText.TextChanged += (sender, e) => { ok.SetTextColor(editText.Length() > 0 ? contextProvider.Activity.Resources.GetColor(Resource.Color.ColorTextPrimary) : Android.Graphics.Color.Gray); };
 
-                d.Window.SetSoftInputMode(SoftInput.StateAlwaysVisible);
+                textInputDialog.Window.SetSoftInputMode(SoftInput.StateAlwaysVisible);
             });
 
             await ready.WaitAsync();
@@ -375,7 +375,7 @@ namespace Synovia.MaintenanceTool.Dialogs
 
             contextProvider.Activity.RunOnUiThread(() =>
             {
-                var deleteXml = (string)Xamarin.Forms.Application.Current.Resources["DeleteSymbol"];
+                var deleteSymbol = (string)Xamarin.Forms.Application.Current.Resources["DeleteSymbol"];
                 var builder = new AlertDialog.Builder(contextProvider.Activity)
                 .SetCustomTitle(CreateTitle(title, DialogStyle.IconAndText))
                 .SetNegativeButton(translationProvider.Translate(nameof(Fi.Synovia.MaintenanceTool.Resources.Language.Close)), (sender, args) =>
@@ -388,7 +388,7 @@ namespace Synovia.MaintenanceTool.Dialogs
                     userAction = UserAction.Restore;
                     closedEvent.Set();
                 })
-                .SetNeutralButton(deleteXml, (sender, args) =>
+                .SetNeutralButton(deleteSymbol, (sender, args) =>
                 {
                     userAction = UserAction.Delete;
                     closedEvent.Set();
@@ -495,13 +495,13 @@ namespace Synovia.MaintenanceTool.Dialogs
             messageText.SetTypeface(NormalFont, TypefaceStyle.Normal);
         }
 
-        private void SetButtonTypefaces(DialogButtonStyle button)
+        private void SetButtonTypefaces(DialogButtonStyle buttonStyle)
         {
             var positiveButton = dialog.GetButton((int)DialogButtonType.Positive);
             var neutralButton = dialog.GetButton((int)DialogButtonType.Neutral);
             var negativeButton = dialog.GetButton((int)DialogButtonType.Negative);
 
-            switch (button)
+            switch (buttonStyle)
             {
                 case DialogButtonStyle.Bold:
                     if (positiveButton != null)
@@ -594,15 +594,14 @@ namespace Synovia.MaintenanceTool.Dialogs
         private void Dialog_ShowEvent(object sender, System.EventArgs e)
         {
             // Set the neutral button's symbol typeface
-            Button closeXml = (Button)dialog.FindViewById(Android.Resource.Id.Button3);
-            Typeface symbolFont = Typeface.CreateFromAsset(Xamarin.Forms.Forms.Context.Assets, "SYNOVIA Symbol.TTF");
+            Button neutralButton = (Button)dialog.FindViewById(Android.Resource.Id.Button3);
 
-            if (closeXml != null)
+            if (neutralButton != null)
             {
-                closeXml.SetTypeface(symbolFont, TypefaceStyle.Normal);
-                closeXml.SetTextSize(ComplexUnitType.Dip, 35f);
-                closeXml.SetY(15f);
-                closeXml.SetAllCaps(false);
+                neutralButton.SetTypeface(SymbolFont, TypefaceStyle.Normal);
+                neutralButton.SetTextSize(ComplexUnitType.Dip, 35f);
+                neutralButton.SetY(15f);
+                neutralButton.SetAllCaps(false);
             }
 
             dialog.ShowEvent -= Dialog_ShowEvent;
