@@ -123,9 +123,9 @@ namespace Synovia.Core.DeviceInfo
             try
             {
                 var features = await featureInstallOperations.GetInstalledFeaturesAsync();
-                foreach (var f in features)
+                foreach (var feature in features)
                 {
-                    foreach (var functionItem in f.Functions)
+                    foreach (var functionItem in feature.Functions)
                     {
                         // The last matching function wins. If both 23 and 24 appear, the result
                         // depends on their order: 24 then 23 gives 500, and 23 then 24 gives 600.

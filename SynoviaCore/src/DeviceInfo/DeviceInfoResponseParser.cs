@@ -124,15 +124,15 @@ namespace Synovia.Core.DeviceInfo
                 // A missing "data" key gives an empty list rather than an error.
                 var data = JObject.Parse(response).Value<JObject>("data");
                 if (data != null)
-                    foreach (var i in data)
+                    foreach (var device in data)
                     {
-                        var jsonDevice = JsonConvert.DeserializeObject<JsonDeviceInfo>(i.Value.ToString());
+                        var jsonDevice = JsonConvert.DeserializeObject<JsonDeviceInfo>(device.Value.ToString());
                         // A null JSON value deserialises to null and is skipped.
                         if (jsonDevice != null)
                         {
-                            var deviceInfo = new DeviceInfo(jsonDevice, i.Key);
+                            var deviceInfo = new DeviceInfo(jsonDevice, device.Key);
                             deviceList.Add(deviceInfo);
-                            Log.Debug("Found device " + i.Key + " of type " + jsonDevice.deviceModel);
+                            Log.Debug("Found device " + device.Key + " of type " + jsonDevice.deviceModel);
                         }
                     }
             }

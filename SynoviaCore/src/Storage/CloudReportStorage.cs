@@ -54,10 +54,10 @@ namespace Synovia.Core.Storage
                         // instead of an exception.
                         var files = Directory.GetFiles(CloudReportPath);
 
-                        foreach (var x in files)
+                        foreach (var file in files)
                         {
-                            var report = File.ReadAllText(x, Encoding.UTF8);
-                            var serialNumber = Path.GetFileName(x);
+                            var report = File.ReadAllText(file, Encoding.UTF8);
+                            var serialNumber = Path.GetFileName(file);
 
                             reports.Add(serialNumber, report);
                             Log.Debug("Found report: " + serialNumber);
