@@ -32,7 +32,7 @@ namespace Synovia.MaintenanceTool.ViewModels
         private readonly ITaskFactory taskFactory;
         private readonly IConnectionDialogs connectionDialogs;
 
-        private bool ConnectionRequested;
+        private bool connectionRequested;
 
         public ConnectionListViewModel(IWifiDirectDeviceScanner deviceScanner, ITranslationProvider translationProvider,
             IConnectivity connectivity, INavigation navigation, ITaskFactory taskFactory, IConnectionDialogs connectionDialogs)
@@ -92,10 +92,10 @@ namespace Synovia.MaintenanceTool.ViewModels
         /// </summary>
         private List<IConnectibleDevice> OrderByPrevious(List<string> oldOrder, IEnumerable<IConnectibleDevice> devices)
         {
-            IEnumerable<IConnectibleDevice> IEnumerabledevices = devices.ToList();
-            var result = oldOrder.Join(IEnumerabledevices, name => name, device => device.Name, (name, device) => device)
+            IEnumerable<IConnectibleDevice> deviceList = devices.ToList();
+            var result = oldOrder.Join(deviceList, name => name, device => device.Name, (name, device) => device)
                 .ToList();
-            foreach (var device in IEnumerabledevices)
+            foreach (var device in deviceList)
                 if (!result.Contains(device))
                     result.Add(device);
 
@@ -113,9 +113,9 @@ namespace Synovia.MaintenanceTool.ViewModels
         void OnConnectRequested(object sender, ConnectibleDeviceEventArgs e)
         {
             // Only one connection attempt runs at a time; taps while one is pending are ignored.
-            if (!ConnectionRequested)
+            if (!connectionRequested)
             {
-                ConnectionRequested = true;
+                connectionRequested = true;
                 taskFactory.StartNew(async () =>
                 {
                     try
@@ -125,7 +125,7 @@ namespace Synovia.MaintenanceTool.ViewModels
                     finally
                     {
                         // Cleared when the connect call throws too, so a later tap connects again.
-                        ConnectionRequested = false;
+                        connectionRequested = false;
                     }
                 });
             }
